@@ -1,0 +1,262 @@
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Unlock button for one extra mode. Its state lives in PlayerPrefs under the mode's "Unlocked"
+/// key; only a value of exactly 1 lets the mode start.
+/// </summary>
+public class UnlockScript : MonoBehaviour
+{
+	public Sprite lockedTexture;
+
+	public Sprite unlockedTexture;
+
+	private Sprite renderTexture;
+
+	private GameObject myUnlockCoin;
+
+	private GameObject myUnlockVideo;
+
+	public Mode mode;
+
+	public int price;
+
+	private bool locked;
+
+	public GameObject loadingScreen;
+
+	private bool delay;
+
+	private string myString;
+
+	private void Awake()
+	{
+		// Child order matters: child 0 must be the crystal unlock button and child 1 the video
+		// unlock button.
+		this.myUnlockCoin = base.transform.GetChild(0).gameObject;
+		this.myUnlockVideo = base.transform.GetChild(1).gameObject;
+		switch (this.mode)
+		{
+		case Mode.Normal:
+			this.myString = "NormalUnlocked";
+			// A missing key is written as 0 so the key exists from the first launch; any nonzero
+			// value takes the unlocked branch.
+			if (!PlayerPrefs.HasKey("NormalUnlocked") || PlayerPrefs.GetInt("NormalUnlocked") == 0)
+			{
+				PlayerPrefs.SetInt("NormalUnlocked", 0);
+				this.renderTexture = this.lockedTexture;
+			}
+			else
+			{
+				this.renderTexture = this.unlockedTexture;
+				this.myUnlockCoin.SetActive(value: false);
+				this.myUnlockVideo.SetActive(value: false);
+			}
+			break;
+		case Mode.Car:
+			this.myString = "CarUnlocked";
+			if (!PlayerPrefs.HasKey("CarUnlocked") || PlayerPrefs.GetInt("CarUnlocked") == 0)
+			{
+				PlayerPrefs.SetInt("CarUnlocked", 0);
+				this.renderTexture = this.lockedTexture;
+			}
+			else
+			{
+				this.renderTexture = this.unlockedTexture;
+				this.myUnlockCoin.SetActive(value: false);
+				this.myUnlockVideo.SetActive(value: false);
+			}
+			break;
+		case Mode.Tilt:
+			this.myString = "TiltUnlocked";
+			if (!PlayerPrefs.HasKey("TiltUnlocked") || PlayerPrefs.GetInt("TiltUnlocked") == 0)
+			{
+				PlayerPrefs.SetInt("TiltUnlocked", 0);
+				this.renderTexture = this.lockedTexture;
+			}
+			else
+			{
+				this.renderTexture = this.unlockedTexture;
+				this.myUnlockCoin.SetActive(value: false);
+				this.myUnlockVideo.SetActive(value: false);
+			}
+			break;
+		}
+		base.GetComponent<Image>().sprite = this.renderTexture;
+	}
+
+	public void OnClickMain()
+	{
+		// StartGameMode numbers don't follow the enum order: Normal starts 1, Tilt 2, Car 3.
+		switch (this.mode)
+		{
+		case Mode.Normal:
+			if (PlayerPrefs.GetInt("NormalUnlocked") == 1)
+			{
+				PlayerPrefs.SetInt("NormalPlayed", 1);
+				GameObject.Find("Controller").GetComponent<MainMenu>().StartGameMode(1);
+			}
+			break;
+		case Mode.Car:
+			if (PlayerPrefs.GetInt("CarUnlocked") == 1)
+			{
+				PlayerPrefs.SetInt("CarPlayed", 1);
+				GameObject.Find("Controller").GetComponent<MainMenu>().StartGameMode(3);
+			}
+			break;
+		case Mode.Tilt:
+			if (PlayerPrefs.GetInt("TiltUnlocked") == 1)
+			{
+				PlayerPrefs.SetInt("TiltPlayed", 1);
+				GameObject.Find("Controller").GetComponent<MainMenu>().StartGameMode(2);
+			}
+			break;
+		}
+	}
+
+	/// <summary>
+	/// A true crystal pays the price in crystals; false unlocks by showing a rewarded video.
+	/// </summary>
+	public void OnClickUnlock(bool crystal)
+	{
+		bool flag = false;
+		switch (this.mode)
+		{
+		case Mode.Normal:
+			if (crystal)
+			{
+				// A score equal to the price is enough; below it the click changes nothing.
+				if (PlayerPrefs.GetInt("CrystalScore") < this.price)
+				{
+					return;
+				}
+				PlayerPrefs.SetInt("NormalUnlocked", 1);
+				flag = true;
+			}
+			else
+			{
+				// With no video ready, one is requested and Update completes the unlock once it
+				// arrives.
+				if (!AdManager.singleton.IsVideoAvailable())
+				{
+					AdManager.singleton.FetchVideo2();
+					this.delay = true;
+					return;
+				}
+				AdManager.singleton.ShowVideo(value: true);
+				PlayerPrefs.SetInt("NormalUnlocked", 1);
+				flag = true;
+			}
+			break;
+		case Mode.Car:
+			if (crystal)
+			{
+				if (PlayerPrefs.GetInt("CrystalScore") < this.price)
+				{
+					return;
+				}
+				PlayerPrefs.SetInt("CarUnlocked", 1);
+				flag = true;
+			}
+			else
+			{
+				if (!AdManager.singleton.IsVideoAvailable())
+				{
+					AdManager.singleton.FetchVideo2();
+					this.delay = true;
+					return;
+				}
+				AdManager.singleton.ShowVideo(value: true);
+				PlayerPrefs.SetInt("CarUnlocked", 1);
+				flag = true;
+			}
+			break;
+		case Mode.Tilt:
+			if (crystal)
+			{
+				if (PlayerPrefs.GetInt("CrystalScore") < this.price)
+				{
+					return;
+				}
+				PlayerPrefs.SetInt("TiltUnlocked", 1);
+				flag = true;
+			}
+			else
+			{
+				if (!AdManager.singleton.IsVideoAvailable())
+				{
+					AdManager.singleton.FetchVideo2();
+					this.delay = true;
+					return;
+				}
+				PlayerPrefs.SetInt("TiltUnlocked", 1);
+				AdManager.singleton.ShowVideo(value: true);
+				flag = true;
+			}
+			break;
+		}
+		if (!flag)
+		{
+			return;
+		}
+		if (crystal)
+		{
+			// Crystals are deducted only after the unlock key is stored, then saved and the score
+			// display refreshed.
+			GUIScript.instance.AddCrystal(-this.price);
+			GUIScript.instance.SaveCrystalsToPlayerPrefs();
+			GameObject.Find("Crystal_Score").GetComponent<GetCrystalUI>().UpdateMe();
+			AudioManager.PlayClip(AudioManager.AudioClips.VideoWatched);
+			base.GetComponent<Image>().sprite = this.unlockedTexture;
+			this.myUnlockCoin.SetActive(value: false);
+			this.myUnlockVideo.SetActive(value: false);
+		}
+		else
+		{
+			// Requests the next video so a later video unlock need not wait.
+			AdManager.singleton.FetchVideo2();
+			StartCoroutine(this.ChangeImage());
+		}
+	}
+
+	private void Update()
+	{
+		// While delay is set, the loading screen stays open every frame until a video is
+		// available.
+		if (this.delay)
+		{
+			if (!this.loadingScreen.activeSelf)
+			{
+				this.loadingScreen.SetActive(value: true);
+			}
+			if (AdManager.singleton.IsVideoAvailable())
+			{
+				this.loadingScreen.SetActive(value: false);
+				AdManager.singleton.ShowVideo(value: true);
+				AdManager.singleton.FetchVideo2();
+				// myString was set in Awake, so this writes the key for this button's mode.
+				PlayerPrefs.SetInt(this.myString, 1);
+				this.delay = false;
+				StartCoroutine(this.ChangeImage());
+			}
+		}
+	}
+
+	private System.Collections.IEnumerator ChangeImage()
+	{
+		// The sprite swap and button hiding happen 0.25 s after the unlock.
+		yield return new WaitForSeconds(0.25f);
+		base.GetComponent<Image>().sprite = this.unlockedTexture;
+		this.myUnlockCoin.SetActive(value: false);
+		this.myUnlockVideo.SetActive(value: false);
+		AudioManager.PlayClip(AudioManager.AudioClips.VideoWatched);
+	}
+
+	public enum Mode
+	{
+		Normal = 0,
+		Car = 1,
+		Tilt = 2
+	}
+}
