@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class BallScriptRework : MonoBehaviour
 {
-    float movementSpeed;
+    protected float movementSpeed;
     private Transform mainCamera;
     private Transform marker;
     private bool once;

@@ -1,6 +1,4 @@
-using Lean.Pool;
 using System;
-using TMPro;
 using UnityEngine;
 
 public class WeatherControl : MonoBehaviour
