@@ -519,14 +519,17 @@ namespace UnityEngine
 			if (target is Object o) { if (!map.TryGetValue(o, out nt)) return d; }
 			else if (target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
 			{
+				// A closure already being copied (its own listener refers back to it) reuses that copy.
+				if (map.TryGetValue(target, out nt)) return Delegate.CreateDelegate(d.GetType(), nt, d.Method);
 				nt = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
+				map[target] = nt;
 				bool changed = false;
 				foreach (FieldInfo f in Fields(target.GetType()))
 				{
 					object old = f.GetValue(target), now = Remap(old, map);
 					if (!ReferenceEquals(old, now)) { f.SetValue(nt, now); changed = true; }
 				}
-				if (!changed) return d;
+				if (!changed) { map[target] = target; return d; }
 			}
 			else return d;
 			return Delegate.CreateDelegate(d.GetType(), nt, d.Method);
