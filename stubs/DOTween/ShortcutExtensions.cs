@@ -17,34 +17,26 @@ namespace DG.Tweening
         /// </summary>
         public static Tweener DOMoveX(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            float start = target.position.x;
-            return DOTween.Add(new Tweener(target, duration, p =>
-            {
-                Vector3 v = target.position;
-                v.x = Snap(start + (endValue - start) * p, snapping);
-                target.position = v;
-            }));
+            return DOMoveAxis(target, Vector3.right, endValue, duration, snapping);
         }
 
         public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            float start = target.position.y;
-            return DOTween.Add(new Tweener(target, duration, p =>
-            {
-                Vector3 v = target.position;
-                v.y = Snap(start + (endValue - start) * p, snapping);
-                target.position = v;
-            }));
+            return DOMoveAxis(target, Vector3.up, endValue, duration, snapping);
         }
 
         public static Tweener DOMoveZ(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            float start = target.position.z;
+            return DOMoveAxis(target, Vector3.forward, endValue, duration, snapping);
+        }
+
+        static Tweener DOMoveAxis(Transform target, Vector3 axis, float endValue, float duration, bool snapping)
+        {
+            float start = Vector3.Dot(target.position, axis);
             return DOTween.Add(new Tweener(target, duration, p =>
             {
                 Vector3 v = target.position;
-                v.z = Snap(start + (endValue - start) * p, snapping);
-                target.position = v;
+                target.position = v + axis * (Snap(start + (endValue - start) * p, snapping) - Vector3.Dot(v, axis));
             }));
         }
 
