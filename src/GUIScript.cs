@@ -165,6 +165,7 @@ public class GUIScript : MonoBehaviour
 	public void DelPlayerPrefs()
 	{
 		PlayerPrefs.DeleteAll ();
+		crystalScore = 0;
 	}
 
 	public void DisableHeader()
