@@ -63,35 +63,24 @@ public class BallScript1Rework : BallScriptRework
     }
 
     /// <summary>
-    /// Stops stepping, rolls on along the old axis onto the marker's line (x for the new direction
-    /// 1, z otherwise) at the rolling speed, then rolls on in the new direction.
+    /// Stops stepping, slides on along the old axis onto the marker's line (x for the new direction
+    /// 1, z otherwise) in a quarter of a step, then rolls on in the new direction. The quick slide
+    /// makes up the time that the path's turn takes, as the next block comes at once after it.
     /// </summary>
     public void Turn(int direction, Transform marker)
     {
         CancelInvoke("MoveBall");
         this.transform.DOPause();
+        float duration = 0.25f / movementSpeed;
 
         if (direction == 1)
         {
-            float duration = SlideDuration(marker.position.x - this.transform.position.x);
             this.transform.DOMoveX(marker.position.x, duration).SetEase(Ease.Linear).OnComplete(() => { StartBallMovement(movementSpeed, direction, 0); });
         }
         else
         {
-            float duration = SlideDuration(marker.position.z - this.transform.position.z);
             this.transform.DOMoveZ(marker.position.z, duration).SetEase(Ease.Linear).OnComplete(() => { StartBallMovement(movementSpeed, direction, 0); });
         }
-    }
-
-    /// <summary>
-    /// The time to roll the distance at 12 units per step, at least 0.05 s.
-    /// </summary>
-    private float SlideDuration(float distance)
-    {
-        if (distance < 0)
-            distance = -distance;
-        float duration = distance / 12f / movementSpeed;
-        return duration < 0.05f ? 0.05f : duration;
     }
 
     /// <summary>

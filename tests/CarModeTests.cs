@@ -1,0 +1,185 @@
+// Tests of car mode (job 8): stops and misses, traffic, knocks and crashes, and its difficulty
+// steps.
+using System.Collections.Generic;
+using System.Reflection;
+using DG.Tweening;
+using UnityEngine;
+using Xunit;
+
+public class CarModeTests : GameTest
+{
+	static Transform Marker => GameObject.Find("Marker").transform;
+
+	/// <summary>
+	/// Boots with car mode unlocked and its tutorial done, and starts it from its button.
+	/// </summary>
+	static void StartCarMode()
+	{
+		PlayerPrefs.SetInt("CarUnlocked", 1);
+		PlayerPrefs.SetInt("CarModeTutorial", 1);
+		Boot();
+		Press("Car");
+		EngineHost.Frame(Frame);
+	}
+
+	/// <summary>
+	/// Runs frames until the mode has a road block to stop, and returns it.
+	/// </summary>
+	static Transform FrontBlock()
+	{
+		CarMode game = GameObject.Find("GameManager").GetComponent<CarMode>();
+		var order = (List<Transform>)typeof(CarMode).GetField("blockOrder", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+		for (int f = 0; f < 600 && order.Count == 0; f++)
+			EngineHost.Frame(Frame);
+		return order[0];
+	}
+
+	/// <summary>
+	/// Holds the block at an offset from the marker and taps.
+	/// </summary>
+	static void StopAt(Transform block, Vector3 offset)
+	{
+		block.DOPause();
+		block.position = Marker.position + offset;
+		EngineHost.Tap();
+		EngineHost.Frame(Frame);
+	}
+
+	/// <summary>
+	/// Job 8: a player who taps as each block passes the marker scores every stop; the car turns
+	/// with the road, the cars on stopped blocks drive off and some fall where the road ends; a
+	/// missing tap ends the run.
+	/// </summary>
+	[Fact]
+	public void TapsStopTheRoadTheCarTurnsAndTrafficDrivesOff()
+	{
+		UnityEngine.Random.InitState(2);
+		StartCarMode();
+		Transform ball = GameObject.Find("ZeBall").transform;
+		Transform firstCar = null;
+		for (int stops = 1; stops <= 12; stops++)
+		{
+			Transform block = FrontBlock();
+			if (firstCar == null)
+				firstCar = block.GetComponentInChildren<Car>().transform;
+			// Fine frames near the marker, as a quick player's timing.
+			for (int f = 0; f < 3000 && Vector3.Distance(block.position, Marker.position) > 0.4f; f++)
+				EngineHost.Frame(Vector3.Distance(block.position, Marker.position) < 3 ? Frame / 10 : Frame);
+			EngineHost.Tap();
+			EngineHost.Frame(Frame / 10);
+			Assert.Equal(stops.ToString(), TextOf("Count"));
+		}
+		Assert.NotEqual(0f, ball.position.x);
+		Assert.Null(firstCar.parent);
+		Assert.True(firstCar.position.z < 0);
+		List<Transform> cars = GameObject.Find("GameManager").GetComponent<CarManager>().cars;
+		Assert.Contains(cars, car => car.position.y < 0 && car.position.y > -600);
+
+		EngineHost.Run(4);
+		Assert.NotNull(GameObject.Find("GameOver"));
+		Assert.Equal("12", TextOf("Score"));
+	}
+
+	/// <summary>
+	/// Rule: a stop counts up to 6 off the marker across the road and up to the block's width
+	/// (12) away; beyond either the run ends.
+	/// </summary>
+	[Fact]
+	public void StopMissesMoreThanSixOffOrBeyondTheWidth()
+	{
+		StartCarMode();
+		foreach ((Vector3 hit, Vector3 miss) in new[] { (new Vector3(5.9f, 0, 0), new Vector3(-6.1f, 0, 0)), (new Vector3(0, 0, 11.5f), new Vector3(0, 0, 12.5f)) })
+		{
+			StopAt(FrontBlock(), hit);
+			Assert.Equal("1", TextOf("Count"));
+			StopAt(FrontBlock(), miss);
+			Assert.Equal("1", TextOf("Count"));
+			EngineHost.Run(4);
+			Assert.NotNull(GameObject.Find("GameOver"));
+			Assert.Equal("1", TextOf("Score"));
+			Press("TryAgain");
+			EngineHost.Frame(Frame);
+		}
+	}
+
+	/// <summary>
+	/// Rule: a moving block's puncher (layer 12) knocks a car off the road; a stopped block's
+	/// does not.
+	/// </summary>
+	[Fact]
+	public void MovingBlockKnocksACarAwayAndAStoppedOneDoesNot()
+	{
+		StartCarMode();
+		Transform first = FrontBlock();
+		Transform car = first.GetComponentInChildren<Car>().transform;
+		StopAt(first, Vector3.zero);
+		// The car now drives off; it is held just ahead of the next block on its way in.
+		Transform block = FrontBlock();
+		car.DOPause();
+		car.position = block.position + new Vector3(Mathf.Sign(Marker.position.x - block.position.x) * 3, 3, 0);
+		Vector3 start = car.position;
+		EngineHost.Heard.Clear();
+		EngineHost.Run(0.5f);
+		Assert.Contains("Crash", EngineHost.Heard);
+		Assert.True(Vector3.Distance(car.position, start) > 20);
+
+		// An idle car of the pool, set down on the stopped block's puncher.
+		List<Transform> cars = GameObject.Find("GameManager").GetComponent<CarManager>().cars;
+		car = cars[cars.Count - 1];
+		car.position = first.position + new Vector3(0, 3, 0);
+		start = car.position;
+		EngineHost.Heard.Clear();
+		EngineHost.Run(0.3f);
+		Assert.DoesNotContain("Crash", EngineHost.Heard);
+		Assert.Equal(start, car.position);
+	}
+
+	/// <summary>
+	/// Rule: a block stopped with its car in the player's lane sends that car into the player: the
+	/// crash (layer 9) ends the run.
+	/// </summary>
+	[Fact]
+	public void CrashWithACarEndsTheRun()
+	{
+		StartCarMode();
+		Transform ball = GameObject.Find("ZeBall").transform;
+		Transform block = FrontBlock();
+		Transform car = block.GetComponentInChildren<Car>().transform;
+		StopAt(block, new Vector3(-car.localPosition.x, 0, 0));
+		Assert.Equal(ball.position.x, car.position.x);
+		GameObject crash = ball.GetChild(1).GetChild(0).gameObject;
+		for (int f = 0; f < 300 && !crash.activeSelf; f++)
+			EngineHost.Frame(Frame);
+		Assert.True(crash.activeSelf);
+		Assert.Contains("Crash", EngineHost.Heard);
+		Assert.Null(GameObject.Find("PauseButton"));
+		EngineHost.Run(1.5f);
+		Assert.NotNull(GameObject.Find("GameOver"));
+		Assert.Equal("1", TextOf("Score"));
+	}
+
+	/// <summary>
+	/// Rule: the time scale rises from 0.6 by 8.5% below 0.8, by 0.75% up to 1 and by 0.5% above,
+	/// and stops once it reaches 1.2.
+	/// </summary>
+	[Fact]
+	public void DifficultyStepsUpToOnePointTwo()
+	{
+		var steps = new List<float> { 0.6f };
+		while (steps[steps.Count - 1] < 1.2f)
+		{
+			float t = steps[steps.Count - 1];
+			steps.Add(t + t * (t < 0.8f ? 0.085f : t < 1 ? 0.0075f : 0.005f));
+		}
+		StartCarMode();
+		// No tap: the run ends at once, and the steps go on to the cap (the end stops only the spawning).
+		var seen = new List<float> { Time.timeScale };
+		for (int f = 0; f < 800; f++)
+		{
+			EngineHost.Frame(0.1f);
+			if (Time.timeScale != seen[seen.Count - 1])
+				seen.Add(Time.timeScale);
+		}
+		Assert.Equal(steps, seen);
+	}
+}
