@@ -1,7 +1,6 @@
 // Tests of car mode (job 8): stops and misses, traffic, knocks and crashes, and its difficulty
 // steps.
 using System.Collections.Generic;
-using System.Reflection;
 using DG.Tweening;
 using UnityEngine;
 using Xunit;
@@ -9,30 +8,6 @@ using Xunit;
 public class CarModeTests : GameTest
 {
 	static Transform Marker => GameObject.Find("Marker").transform;
-
-	/// <summary>
-	/// Boots with car mode unlocked and its tutorial done, and starts it from its button.
-	/// </summary>
-	static void StartCarMode()
-	{
-		PlayerPrefs.SetInt("CarUnlocked", 1);
-		PlayerPrefs.SetInt("CarModeTutorial", 1);
-		Boot();
-		Press("Car");
-		EngineHost.Frame(Frame);
-	}
-
-	/// <summary>
-	/// Runs frames until the mode has a road block to stop, and returns it.
-	/// </summary>
-	static Transform FrontBlock()
-	{
-		CarMode game = GameObject.Find("GameManager").GetComponent<CarMode>();
-		var order = (List<Transform>)typeof(CarMode).GetField("blockOrder", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-		for (int f = 0; f < 600 && order.Count == 0; f++)
-			EngineHost.Frame(Frame);
-		return order[0];
-	}
 
 	/// <summary>
 	/// Holds the block at an offset from the marker and taps.
@@ -54,12 +29,12 @@ public class CarModeTests : GameTest
 	public void TapsStopTheRoadTheCarTurnsAndTrafficDrivesOff()
 	{
 		UnityEngine.Random.InitState(2);
-		StartCarMode();
+		StartMode("Car");
 		Transform ball = GameObject.Find("ZeBall").transform;
 		Transform firstCar = null;
 		for (int stops = 1; stops <= 12; stops++)
 		{
-			Transform block = FrontBlock();
+			Transform block = FrontBlock<CarMode>("blockOrder");
 			if (firstCar == null)
 				firstCar = block.GetComponentInChildren<Car>().transform;
 			// Fine frames near the marker, as a quick player's timing.
@@ -87,12 +62,12 @@ public class CarModeTests : GameTest
 	[Fact]
 	public void StopMissesMoreThanSixOffOrBeyondTheWidth()
 	{
-		StartCarMode();
+		StartMode("Car");
 		foreach ((Vector3 hit, Vector3 miss) in new[] { (new Vector3(5.9f, 0, 0), new Vector3(-6.1f, 0, 0)), (new Vector3(0, 0, 11.5f), new Vector3(0, 0, 12.5f)) })
 		{
-			StopAt(FrontBlock(), hit);
+			StopAt(FrontBlock<CarMode>("blockOrder"), hit);
 			Assert.Equal("1", TextOf("Count"));
-			StopAt(FrontBlock(), miss);
+			StopAt(FrontBlock<CarMode>("blockOrder"), miss);
 			Assert.Equal("1", TextOf("Count"));
 			EngineHost.Run(4);
 			Assert.NotNull(GameObject.Find("GameOver"));
@@ -109,12 +84,12 @@ public class CarModeTests : GameTest
 	[Fact]
 	public void MovingBlockKnocksACarAwayAndAStoppedOneDoesNot()
 	{
-		StartCarMode();
-		Transform first = FrontBlock();
+		StartMode("Car");
+		Transform first = FrontBlock<CarMode>("blockOrder");
 		Transform car = first.GetComponentInChildren<Car>().transform;
 		StopAt(first, Vector3.zero);
 		// The car now drives off; it is held just ahead of the next block on its way in.
-		Transform block = FrontBlock();
+		Transform block = FrontBlock<CarMode>("blockOrder");
 		car.DOPause();
 		car.position = block.position + new Vector3(Mathf.Sign(Marker.position.x - block.position.x) * 3, 3, 0);
 		Vector3 start = car.position;
@@ -141,9 +116,9 @@ public class CarModeTests : GameTest
 	[Fact]
 	public void CrashWithACarEndsTheRun()
 	{
-		StartCarMode();
+		StartMode("Car");
 		Transform ball = GameObject.Find("ZeBall").transform;
-		Transform block = FrontBlock();
+		Transform block = FrontBlock<CarMode>("blockOrder");
 		Transform car = block.GetComponentInChildren<Car>().transform;
 		StopAt(block, new Vector3(-car.localPosition.x, 0, 0));
 		Assert.Equal(ball.position.x, car.position.x);
@@ -171,7 +146,7 @@ public class CarModeTests : GameTest
 			float t = steps[steps.Count - 1];
 			steps.Add(t + t * (t < 0.8f ? 0.085f : t < 1 ? 0.0075f : 0.005f));
 		}
-		StartCarMode();
+		StartMode("Car");
 		// No tap: the run ends at once, and the steps go on to the cap (the end stops only the spawning).
 		var seen = new List<float> { Time.timeScale };
 		for (int f = 0; f < 800; f++)

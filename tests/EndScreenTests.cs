@@ -11,17 +11,6 @@ public class EndScreenTests : GameTest
 {
 	static int Scene => SceneManager.GetActiveScene().buildIndex;
 
-	/// <summary>
-	/// Boots with easy mode's tutorial done and starts easy mode.
-	/// </summary>
-	static void StartEasyMode()
-	{
-		PlayerPrefs.SetInt("EasyModeTutorial", 1);
-		Boot();
-		Press("Easy");
-		EngineHost.Frame(Frame);
-	}
-
 	static string Circle => GameObject.Find("VideoCircle")?.GetComponent<Image>().sprite.name;
 
 	static int Printed(string line) => EngineHost.Printed.Count(l => l == line);
@@ -63,7 +52,7 @@ public class EndScreenTests : GameTest
 	[Fact]
 	public void EndScreenShowsScoreAndBestAndLeadsOn()
 	{
-		StartEasyMode();
+		StartMode("Easy");
 		PlayRun(2);
 		Assert.NotNull(GameObject.Find("GameOver"));
 		Assert.Equal("2", TextOf("Score"));
@@ -100,7 +89,7 @@ public class EndScreenTests : GameTest
 	{
 		UnityEngine.Random.InitState(1);
 		PlayerPrefs.SetInt("CrystalScore", 70);
-		StartEasyMode();
+		StartMode("Easy");
 		PlayRun(0);
 		Assert.Equal("Gift", Circle);
 		Press("VideoCircle");
@@ -135,7 +124,7 @@ public class EndScreenTests : GameTest
 	[Fact]
 	public void EndScreenCadenceOfAdsVideosAndGifts()
 	{
-		StartEasyMode();
+		StartMode("Easy");
 		var shown = new List<string>();
 		for (int i = 1; i <= 16; i++)
 		{
@@ -161,7 +150,7 @@ public class EndScreenTests : GameTest
 	public void RateDialogueFromTheThirtiethRoundOnANewBestOnce()
 	{
 		PlayerPrefs.SetInt("RateDialogueRoundsPlayed", 28);
-		StartEasyMode();
+		StartMode("Easy");
 		// Round 29, a new best; round 30, none.
 		EndScreen(1);
 		Assert.Null(GameObject.Find("RateNow"));

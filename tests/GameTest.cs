@@ -1,4 +1,6 @@
 // The tests' common start: a fresh engine, empty PlayerPrefs and the example's scenes.
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -35,6 +37,32 @@ public abstract class GameTest
 	{
 		Assert.True(EngineHost.Press(name), "no button " + name);
 		EngineHost.Frame(Frame);
+	}
+
+	/// <summary>
+	/// Boots with the mode ("Normal", "Tilt", "Car" or "Easy") unlocked and its tutorial done, and
+	/// starts it from its menu button.
+	/// </summary>
+	protected static void StartMode(string mode)
+	{
+		PlayerPrefs.SetInt(mode + "Unlocked", 1);
+		PlayerPrefs.SetInt(mode + "ModeTutorial", 1);
+		Boot();
+		Press(mode);
+		EngineHost.Frame(Frame);
+	}
+
+	/// <summary>
+	/// Runs frames until the game manager's queue of blocks (its private list named list) holds
+	/// one, and returns the first.
+	/// </summary>
+	protected static Transform FrontBlock<T>(string list) where T : MonoBehaviour
+	{
+		T game = GameObject.Find("GameManager").GetComponent<T>();
+		var blocks = (List<Transform>)typeof(T).GetField(list, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+		for (int f = 0; f < 600 && blocks.Count == 0; f++)
+			EngineHost.Frame(Frame);
+		return blocks[0];
 	}
 
 	protected static string TextOf(string name)

@@ -1,6 +1,5 @@
 // Tests of normal mode (job 5): stops, cuts and misses, and its difficulty steps.
 using System.Collections.Generic;
-using System.Reflection;
 using DG.Tweening;
 using UnityEngine;
 using Xunit;
@@ -8,30 +7,6 @@ using Xunit;
 public class NormalModeTests : GameTest
 {
 	static Transform Marker => GameObject.Find("Marker").transform;
-
-	/// <summary>
-	/// Boots with normal mode unlocked and its tutorial done, and starts it from its button.
-	/// </summary>
-	static void StartNormalMode()
-	{
-		PlayerPrefs.SetInt("NormalUnlocked", 1);
-		PlayerPrefs.SetInt("NormalModeTutorial", 1);
-		Boot();
-		Press("Normal");
-		EngineHost.Frame(Frame);
-	}
-
-	/// <summary>
-	/// Runs frames until the mode has a block to stop, and returns it.
-	/// </summary>
-	static Transform FrontBlock()
-	{
-		GameOneRework game = GameObject.Find("GameManager").GetComponent<GameOneRework>();
-		var order = (List<Transform>)typeof(GameOneRework).GetField("blockOrder", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-		for (int f = 0; f < 600 && order.Count == 0; f++)
-			EngineHost.Frame(Frame);
-		return order[0];
-	}
 
 	/// <summary>
 	/// Holds the block at an offset from the marker along x and taps.
@@ -52,11 +27,11 @@ public class NormalModeTests : GameTest
 	public void TapsOnTheMarkerScoreTurnAndCollectCrystals()
 	{
 		UnityEngine.Random.InitState(1);
-		StartNormalMode();
+		StartMode("Normal");
 		Transform ball = GameObject.Find("Player").transform;
 		for (int stops = 1; stops <= 13; stops++)
 		{
-			Transform block = FrontBlock();
+			Transform block = FrontBlock<GameOneRework>("blockOrder");
 			// Fine frames near the marker, as a quick player's timing.
 			for (int f = 0; f < 3000 && Vector3.Distance(block.position, Marker.position) > 0.3f; f++)
 				EngineHost.Frame(Vector3.Distance(block.position, Marker.position) < 8 ? Frame / 10 : Frame);
@@ -83,8 +58,8 @@ public class NormalModeTests : GameTest
 	[Fact]
 	public void StopIsPerfectUnder095CutsBeyondAndMissesPastTheWidth()
 	{
-		StartNormalMode();
-		Transform block = FrontBlock();
+		StartMode("Normal");
+		Transform block = FrontBlock<GameOneRework>("blockOrder");
 		StopAt(block, 0.9f);
 		Assert.Equal(new Vector3(12, 3, 12), block.localScale);
 		Assert.Equal(0f, block.position.x);
@@ -92,13 +67,13 @@ public class NormalModeTests : GameTest
 		Assert.Equal("1", TextOf("Count"));
 
 		EngineHost.Heard.Clear();
-		block = FrontBlock();
+		block = FrontBlock<GameOneRework>("blockOrder");
 		StopAt(block, 1f);
 		Assert.Equal(new Vector3(11, 3, 12), block.localScale);
 		Assert.DoesNotContain("PerfectStop", EngineHost.Heard);
 		Assert.Equal("2", TextOf("Count"));
 
-		block = FrontBlock();
+		block = FrontBlock<GameOneRework>("blockOrder");
 		StopAt(block, 11.5f);
 		Assert.Equal("2", TextOf("Count"));
 		EngineHost.Run(3);
@@ -119,7 +94,7 @@ public class NormalModeTests : GameTest
 			float t = steps[steps.Count - 1];
 			steps.Add(t + t * (t < 0.8f ? 0.15f : t < 1 ? 0.075f : 0.025f));
 		}
-		StartNormalMode();
+		StartMode("Normal");
 		// No tap: the run ends at once, and the steps go on to the cap (the end stops only the spawning).
 		var seen = new List<float> { Time.timeScale };
 		for (int f = 0; f < 1200; f++)

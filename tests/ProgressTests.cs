@@ -28,17 +28,6 @@ public class ProgressTests : GameTest
 		return crossing;
 	}
 
-	/// <summary>
-	/// Boots with easy mode's tutorial done and starts easy mode.
-	/// </summary>
-	static void StartEasyMode()
-	{
-		PlayerPrefs.SetInt("EasyModeTutorial", 1);
-		Boot();
-		Press("Easy");
-		EngineHost.Frame(Frame);
-	}
-
 	static string TextureOf(string name)
 	{
 		return GameObject.Find(name).GetComponent<MeshRenderer>().material.GetTexture("_MainTex").name;
@@ -52,7 +41,7 @@ public class ProgressTests : GameTest
 	public void EndScreenReportsTheScoreAndItsAchievements()
 	{
 		UnityEngine.Random.InitState(1);
-		StartEasyMode();
+		StartMode("Easy");
 		for (int f = 0; f < 3600 && TextOf("Count") != "10"; f++)
 		{
 			if (TileCrossing())
@@ -75,7 +64,7 @@ public class ProgressTests : GameTest
 	public void PauseFreezesTheModeAndResumeRestoresIt()
 	{
 		UnityEngine.Random.InitState(1);
-		StartEasyMode();
+		StartMode("Easy");
 		for (int f = 0; f < 600 && !TileCrossing(); f++)
 			EngineHost.Frame(Frame);
 		float scale = Time.timeScale;
@@ -129,7 +118,7 @@ public class ProgressTests : GameTest
 	public void WeatherTimerCountsRealTimeThenWaits120To359Seconds()
 	{
 		UnityEngine.Random.InitState(3);
-		StartEasyMode();
+		StartMode("Easy");
 		Press("PauseButton");
 		var storms = new List<float>();
 		for (int f = 0; f < 6000 && storms.Count < 8; f++)
@@ -196,7 +185,7 @@ public class ProgressTests : GameTest
 		for (int i = 1; i <= 35; i++)
 			PlayerPrefs.SetInt("OwnedCar" + i, 1);
 		PlayerPrefs.SetInt("CrystalScore", 100);
-		StartEasyMode();
+		StartMode("Easy");
 		Assert.Equal("BallsyState0", TextureOf("BallMesh"));
 		EngineHost.Run(8);
 		Press("UnlockCircle");
@@ -216,7 +205,7 @@ public class ProgressTests : GameTest
 	[Fact]
 	public void SkyIsInsideOutAndResumeRestartsTheVignette()
 	{
-		StartEasyMode();
+		StartMode("Easy");
 		GameObject sky = GameObject.Find("Skydome");
 		Mesh mesh = sky.GetComponent<MeshFilter>().mesh;
 		Assert.Equal(new[] { new Vector3(0, -1, 0), new Vector3(-1, 0, 0), new Vector3(0, 0, -1) }, mesh.normals);
@@ -241,7 +230,7 @@ public class ProgressTests : GameTest
 	[Fact]
 	public void BallSkinRanges()
 	{
-		StartEasyMode();
+		StartMode("Easy");
 		var expected = new Dictionary<int, string>
 		{
 			[0] = "BallsyState0", [1] = "BallsyState1.0", [10] = "BallsyState1.9", [11] = "BallsyState2.0",
@@ -266,11 +255,7 @@ public class ProgressTests : GameTest
 	[Fact]
 	public void CarSkinRanges()
 	{
-		PlayerPrefs.SetInt("CarUnlocked", 1);
-		PlayerPrefs.SetInt("CarModeTutorial", 1);
-		Boot();
-		Press("Car");
-		EngineHost.Frame(Frame);
+		StartMode("Car");
 		var expected = new (int car, int model, string texture)[]
 		{
 			(0, 0, "Car_0_0_NormalCar"), (3, 0, "Car_0_3_NormalCar"), (4, 1, "Car_0_4_Combi"), (7, 1, "Car_0_7_Combi"),
@@ -304,7 +289,7 @@ public class ProgressTests : GameTest
 		for (int i = 1; i <= 35; i++)
 			PlayerPrefs.SetInt("OwnedCar" + i, 1);
 		PlayerPrefs.SetInt("CrystalScore", 150);
-		StartEasyMode();
+		StartMode("Easy");
 		EngineHost.Run(8);
 		Assert.NotNull(GameObject.Find("GameOver"));
 		Assert.Null(GameObject.Find("UnlockCircle"));

@@ -1,37 +1,12 @@
 // Tests of tilt mode (job 6) and easy mode (job 7): the tap windows of plain tiles and flippers,
 // the ball's fall and the difficulty steps.
 using System.Collections.Generic;
-using System.Reflection;
 using DG.Tweening;
 using UnityEngine;
 using Xunit;
 
 public class TiltModeTests : GameTest
 {
-	/// <summary>
-	/// Boots with the mode ("Tilt" or "Easy") unlocked and its tutorial done, and starts it.
-	/// </summary>
-	static void StartMode(string mode)
-	{
-		PlayerPrefs.SetInt(mode + "Unlocked", 1);
-		PlayerPrefs.SetInt(mode + "ModeTutorial", 1);
-		Boot();
-		Press(mode);
-		EngineHost.Frame(Frame);
-	}
-
-	/// <summary>
-	/// Runs frames until the mode has a tile to stop, and returns its block.
-	/// </summary>
-	static Transform FrontTile()
-	{
-		GameTwoRework game = GameObject.Find("GameManager").GetComponent<GameTwoRework>();
-		var active = (List<Transform>)typeof(GameTwoRework).GetField("activeBlocks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-		for (int f = 0; f < 600 && active.Count == 0; f++)
-			EngineHost.Frame(Frame);
-		return active[0];
-	}
-
 	/// <summary>
 	/// Where the block lands the tile on the path: 6 for a right flipper, -6 for a left one, 0 for
 	/// a plain tile (the tile sits half a block off the pivot towards its flip side).
@@ -69,12 +44,12 @@ public class TiltModeTests : GameTest
 	/// </summary>
 	static Transform NextTileOfKind(float kind)
 	{
-		Transform block = FrontTile();
+		Transform block = FrontBlock<GameTwoRework>("activeBlocks");
 		for (int i = 0; i < 20 && Target(block) != kind; i++)
 		{
 			StopAt(block, Target(block));
 			EngineHost.Run(0.6f);
-			block = FrontTile();
+			block = FrontBlock<GameTwoRework>("activeBlocks");
 		}
 		Assert.Equal(kind, Target(block));
 		return block;
@@ -92,7 +67,7 @@ public class TiltModeTests : GameTest
 		int flippers = 0;
 		for (int tiles = 1; tiles <= 8; tiles++)
 		{
-			Transform block = FrontTile();
+			Transform block = FrontBlock<GameTwoRework>("activeBlocks");
 			if (Target(block) != 0)
 				flippers++;
 			TapOnTarget(block);
@@ -120,7 +95,7 @@ public class TiltModeTests : GameTest
 		int crystals = 0;
 		for (int tiles = 1; tiles <= 16; tiles++)
 		{
-			Transform block = FrontTile();
+			Transform block = FrontBlock<GameTwoRework>("activeBlocks");
 			Assert.Equal(0f, Target(block));
 			if (block.GetChild(1).GetChild(1).GetComponent<MeshRenderer>().enabled)
 				crystals++;
@@ -174,9 +149,9 @@ public class TiltModeTests : GameTest
 	{
 		StartMode("Easy");
 		Transform ball = GameObject.Find("Player").transform;
-		Transform first = FrontTile();
+		Transform first = FrontBlock<GameTwoRework>("activeBlocks");
 		StopAt(first, 0);
-		Transform second = FrontTile();
+		Transform second = FrontBlock<GameTwoRework>("activeBlocks");
 		for (int f = 0; f < 600 && ball.position.z < first.position.z + 5; f++)
 		{
 			EngineHost.Frame(Frame);
