@@ -140,21 +140,9 @@ public class CarModeTests : GameTest
 	[Fact]
 	public void DifficultyStepsUpToOnePointTwo()
 	{
-		var steps = new List<float> { 0.6f };
-		while (steps[steps.Count - 1] < 1.2f)
-		{
-			float t = steps[steps.Count - 1];
-			steps.Add(t + t * (t < 0.8f ? 0.085f : t < 1 ? 0.0075f : 0.005f));
-		}
+		List<float> steps = Steps(0.6f, 1.2f, t => t < 0.8f ? 0.085f : t < 1 ? 0.0075f : 0.005f);
 		StartMode("Car");
 		// No tap: the run ends at once, and the steps go on to the cap (the end stops only the spawning).
-		var seen = new List<float> { Time.timeScale };
-		for (int f = 0; f < 800; f++)
-		{
-			EngineHost.Frame(0.1f);
-			if (Time.timeScale != seen[seen.Count - 1])
-				seen.Add(Time.timeScale);
-		}
-		Assert.Equal(steps, seen);
+		Assert.Equal(steps, TimeScalesSeen(800, 0.1f));
 	}
 }

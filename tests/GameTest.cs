@@ -1,4 +1,5 @@
 // The tests' common start: a fresh engine, empty PlayerPrefs and the example's scenes.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -63,6 +64,33 @@ public abstract class GameTest
 		for (int f = 0; f < 600 && blocks.Count == 0; f++)
 			EngineHost.Frame(Frame);
 		return blocks[0];
+	}
+
+	/// <summary>
+	/// The time scales of a mode's difficulty steps: from start, each step adds rate(t) of the
+	/// current value t, until the cap is reached.
+	/// </summary>
+	protected static List<float> Steps(float start, float cap, Func<float, float> rate)
+	{
+		var steps = new List<float> { start };
+		for (float t = start; t < cap; steps.Add(t))
+			t += t * rate(t);
+		return steps;
+	}
+
+	/// <summary>
+	/// Runs frames of dt seconds and returns the time scales seen, each change once, in order.
+	/// </summary>
+	protected static List<float> TimeScalesSeen(int frames, float dt)
+	{
+		var seen = new List<float> { Time.timeScale };
+		for (int f = 0; f < frames; f++)
+		{
+			EngineHost.Frame(dt);
+			if (Time.timeScale != seen[seen.Count - 1])
+				seen.Add(Time.timeScale);
+		}
+		return seen;
 	}
 
 	protected static string TextOf(string name)

@@ -88,21 +88,9 @@ public class NormalModeTests : GameTest
 	[Fact]
 	public void DifficultyStepsUpToTwo()
 	{
-		var steps = new List<float> { 0.6f };
-		while (steps[steps.Count - 1] < 2)
-		{
-			float t = steps[steps.Count - 1];
-			steps.Add(t + t * (t < 0.8f ? 0.15f : t < 1 ? 0.075f : 0.025f));
-		}
+		List<float> steps = Steps(0.6f, 2, t => t < 0.8f ? 0.15f : t < 1 ? 0.075f : 0.025f);
 		StartMode("Normal");
 		// No tap: the run ends at once, and the steps go on to the cap (the end stops only the spawning).
-		var seen = new List<float> { Time.timeScale };
-		for (int f = 0; f < 1200; f++)
-		{
-			EngineHost.Frame(0.05f);
-			if (Time.timeScale != seen[seen.Count - 1])
-				seen.Add(Time.timeScale);
-		}
-		Assert.Equal(steps, seen);
+		Assert.Equal(steps, TimeScalesSeen(1200, 0.05f));
 	}
 }

@@ -175,12 +175,7 @@ public class TiltModeTests : GameTest
 	[Fact]
 	public void DifficultyStepsEveryFiveSecondsUpToTwo()
 	{
-		var steps = new List<float> { 0.8f };
-		while (steps[steps.Count - 1] < 2)
-		{
-			float t = steps[steps.Count - 1];
-			steps.Add(t + t * (t < 1 ? 0.1f : 0.025f));
-		}
+		List<float> steps = Steps(0.8f, 2, t => t < 1 ? 0.1f : 0.025f);
 		StartMode("Tilt");
 		// No tap: the run ends at once, and the steps go on to the cap (the end stops only the spawning).
 		var seen = new List<float> { Time.timeScale };
