@@ -224,6 +224,7 @@ public class GUIScript : MonoBehaviour
 	public void LoadMainMenu()
 	{					
 		AudioManager.PlayClip(AudioManager.AudioClips.Tap);
+		Time.timeScale = 1f;
 		SceneManager.LoadScene(0);
 	}
 

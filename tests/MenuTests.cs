@@ -74,11 +74,12 @@ public class MenuTests : GameTest
 
 	/// <summary>
 	/// Job 3: with no video ready the loading screen shows until the ad network has one, then the
-	/// video plays and the mode unlocks.
+	/// video plays and the mode unlocks; so too on a menu reached from a paused run.
 	/// </summary>
 	[Fact]
 	public void VideoUnlockWaitsOnTheLoadingScreen()
 	{
+		PlayerPrefs.SetInt("EasyModeTutorial", 1);
 		Boot();
 		Press("NormalVideo");
 		Assert.NotNull(GameObject.Find("LoadingScreen"));
@@ -91,6 +92,16 @@ public class MenuTests : GameTest
 		Assert.Equal(1, PlayerPrefs.GetInt("NormalUnlocked"));
 		Assert.Equal("NormalMode", SpriteOf("Normal"));
 		Assert.Null(GameObject.Find("NormalVideo"));
+
+		Press("Easy");
+		EngineHost.Run(1);
+		Press("PauseButton");
+		Press("Menu");
+		EngineHost.Run(0.5f);
+		Press("TiltVideo");
+		EngineHost.Run(1);
+		Assert.Equal(1, PlayerPrefs.GetInt("TiltUnlocked"));
+		Assert.Equal("TiltMode", SpriteOf("Tilt"));
 	}
 
 	/// <summary>
