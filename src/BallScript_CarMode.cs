@@ -241,7 +241,7 @@ public class BallScript_CarMode : MonoBehaviour {
     public void Turn(int direction, Transform marker) {
         turnMode = true;
         CancelInvoke("MoveBall");
-        transform.DOPause();
+        transform.DOKill();
 
         if (direction == 1) {
             float x = marker.position.x;

@@ -399,6 +399,8 @@ public class Car : MonoBehaviour
     {
         if(collider.gameObject.layer == 12)
         {
+            CancelInvoke();
+            active = false;
             transform.DOPause();
 
             AudioManager.PlayClip(AudioManager.AudioClips.Crash);

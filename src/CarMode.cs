@@ -539,7 +539,7 @@ public class CarMode: MonoBehaviour {
             // At normal speed a tutorial tap only flashes the marker red and changes nothing.
             if (Time.timeScale < 0.8f) {
                 swingBack = false;
-                DOTween.Pause(0);
+                DOTween.Kill(0);
                 currentBlock.DOPause();
                 vignette.SetInteger("New Int", 2);
                 tutorialHand.SetActive(false);

@@ -84,7 +84,11 @@ public class GUIScript : MonoBehaviour
 
 	void OnEnable ()
 	{
-		SceneManager.sceneLoaded += OnLevelFinishedLoading;
+		// Only the kept instance follows scene loads, so a copy on its way out saves nothing.
+		if (instance == this)
+		{
+			SceneManager.sceneLoaded += OnLevelFinishedLoading;
+		}
 	}
 
 	void OnDisable ()

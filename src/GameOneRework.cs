@@ -745,7 +745,7 @@ public class GameOneRework : MonoBehaviour
             {
                 perfectPositionReached = false;
                 swingBack = false;
-                DOTween.Pause(0);
+                DOTween.Kill(0);
                 firstBlock.DOPause();
 
                 // Only narrow blocks are snapped here. Wide ones were already placed by the freeze
@@ -766,7 +766,7 @@ public class GameOneRework : MonoBehaviour
                 {
                     firstBlock.DOPause();
                     swingBack = false;
-                    DOTween.Pause(0);
+                    DOTween.Kill(0);
                     tutorialHand.SetActive(false);
                     Time.timeScale = 0.8f;
                     slowMotionActive = false;
@@ -789,7 +789,7 @@ public class GameOneRework : MonoBehaviour
                 {
                     firstBlock.DOPause();
                     swingBack = false;
-                    DOTween.Pause(0);
+                    DOTween.Kill(0);
                     tutorialHand.SetActive(false);
                     Time.timeScale = 0.8f;
                     slowMotionActive = false;
@@ -1099,9 +1099,8 @@ public class GameOneRework : MonoBehaviour
     {
         Transform remains;
 
-        // The first two cuts create a remnant each. After that the remnants are reused, but the
-        // index is forced back to 0 whenever it reaches 1, so only cuttedBlocks[0] is taken from
-        // then on.
+        // The first two cuts create a remnant each. After that the two remnants are reused in
+        // turn.
         if (cuttedBlocks.Count < 2)
         {
             Transform cuttedBlock = Instantiate(block, block.position, Quaternion.identity) as Transform;
@@ -1114,7 +1113,7 @@ public class GameOneRework : MonoBehaviour
         }
         else
         {
-            if (cuttedBlocksIndex == 1)
+            if (cuttedBlocksIndex == cuttedBlocks.Count)
                 cuttedBlocksIndex = 0;
 
             Transform cuttedBlock = cuttedBlocks[cuttedBlocksIndex];

@@ -273,6 +273,8 @@ public class GameTwoRework : MonoBehaviour
 
     void SlowMotion()
     {
+        // Started once for the tile in range; StopBlock clears the flag after the stop.
+        if (slowMotionActive) { return; }
         Time.timeScale = 0.3f;
         slowMotionActive = true;
         // The tween is given id 0 so that DOTween.Pause(0), Play(0) and Kill(0) also reach it.
@@ -442,6 +444,7 @@ public class GameTwoRework : MonoBehaviour
             crystal.GetChild(1).GetComponent<MeshRenderer>().enabled = true;
             crystal.GetChild(0).gameObject.SetActive(false);
             crystal.rotation = Quaternion.Euler(Vector3.zero);
+            crystal.GetChild(1).DOKill();
             crystal.GetChild(1).rotation = Quaternion.Euler(Vector3.zero);
             crystal.GetChild(1).DOLocalRotate(new Vector3(0, 180, 0), 1, RotateMode.Fast).SetEase(Ease.Linear).SetLoops(-1); 
         }
@@ -497,7 +500,7 @@ public class GameTwoRework : MonoBehaviour
         //Decision If Tutorial or Game Mode
         if (!tutorial)
         {
-            block.DOPause();
+            block.DOKill();
             FlipTile flipTile = block.GetComponentInChildren<FlipTile>();
             if (!flipTile.isFlipper) { AudioManager.PlayClip(AudioManager.AudioClips.TiltStop); }
             block.GetChild(0).GetComponent<MeshRenderer>().material.SetFloat("_TopLight", defaultTopLight);
@@ -563,7 +566,6 @@ public class GameTwoRework : MonoBehaviour
             // normal time and removes the hint.
             FlipTile flipTile = block.GetComponentInChildren<FlipTile>();
             if (!flipTile.isFlipper) { AudioManager.PlayClip(AudioManager.AudioClips.TiltStop); }
-            block.GetChild(0).GetComponent<MeshRenderer>().material.SetFloat("_TopLight", defaultTopLight);
 
             if (flipTile.isFlipper)
             {
@@ -573,7 +575,7 @@ public class GameTwoRework : MonoBehaviour
                     {
                         Highlight(block, new Color(0, 255, 0, 0.5f));
                         GUIScript.instance.SetCount(1);
-                        DOTween.Pause(0);
+                        DOTween.Kill(0);
                         Time.timeScale = 1;
                         vignette.SetInteger("New Int", 2);
                         tutorialHand.SetActive(false);
@@ -594,7 +596,7 @@ public class GameTwoRework : MonoBehaviour
                     {
                         Highlight(block, new Color(0, 255, 0, 0.5f));
                         GUIScript.instance.SetCount(1);
-                        DOTween.Pause(0);
+                        DOTween.Kill(0);
                         Time.timeScale = 1;
                         vignette.SetInteger("New Int", 2);
                         tutorialHand.SetActive(false);
@@ -618,7 +620,7 @@ public class GameTwoRework : MonoBehaviour
                 {
                     Highlight(block, new Color(0, 255, 0, 0.5f));
                     GUIScript.instance.SetCount(1);
-                    DOTween.Pause(0);
+                    DOTween.Kill(0);
                     Time.timeScale = 1;
                     vignette.SetInteger("New Int", 2);
                     tutorialHand.SetActive(false);
@@ -632,6 +634,7 @@ public class GameTwoRework : MonoBehaviour
                     return;
                 }
             }
+            block.GetChild(0).GetComponent<MeshRenderer>().material.SetFloat("_TopLight", defaultTopLight);
             flipper = 0;
 
         }

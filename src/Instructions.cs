@@ -30,10 +30,20 @@ public class Instructions : MonoBehaviour
 
 	GameObject currentIns;
 
+	static Instructions instance;
+
 	void Awake()
 	{
-		// Lives across scenes, so references are re-found on each load; Awake has no duplicate
-		// check.
+		// Lives across scenes, so references are re-found on each load; a second copy arriving
+		// with a reloaded menu destroys itself.
+		if (!instance)
+		{
+			instance = this;
+		}
+		else
+		{
+			DestroyObject (this.gameObject);
+		}
 		DontDestroyOnLoad (this.gameObject);
 	}
 

@@ -78,8 +78,8 @@ public class CarModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: a moving block's puncher (layer 12) knocks a car off the road; a stopped block's
-	/// does not.
+	/// Rule: a moving block's puncher (layer 12) knocks a car off the road, to be parked below it;
+	/// a stopped block's does not.
 	/// </summary>
 	[Fact]
 	public void MovingBlockKnocksACarAwayAndAStoppedOneDoesNot()
@@ -97,6 +97,11 @@ public class CarModeTests : GameTest
 		EngineHost.Run(0.5f);
 		Assert.Contains("Crash", EngineHost.Heard);
 		Assert.True(Vector3.Distance(car.position, start) > 20);
+		// Once thrown the car is parked below the road, and it stays there.
+		EngineHost.Run(5);
+		Assert.Equal(new Vector3(0, -1000, 0), car.position);
+		EngineHost.Run(3);
+		Assert.Equal(new Vector3(0, -1000, 0), car.position);
 
 		// An idle car of the pool, set down on the stopped block's puncher.
 		List<Transform> cars = GameObject.Find("GameManager").GetComponent<CarManager>().cars;

@@ -62,6 +62,49 @@ public class TutorialTests : GameTest
 	}
 
 	/// <summary>
+	/// Starts the mode's tutorial without its intro screen and runs it until the hand shows.
+	/// </summary>
+	static void RunTutorialToTheHand(string mode)
+	{
+		PlayerPrefs.SetInt(mode + "Unlocked", 1);
+		PlayerPrefs.SetInt(mode + "TutorialReset", 1);
+		Boot();
+		Press(mode);
+		EngineHost.Frame(Frame);
+		for (int f = 0; f < 600 && GameObject.Find("TutorialHand") == null; f++)
+			EngineHost.Frame(Frame);
+	}
+
+	/// <summary>
+	/// Rule: near the stop the tilt tutorial eases time down to 0.1 and holds it there.
+	/// </summary>
+	[Fact]
+	public void TiltSlowMotionSettlesAtATenth()
+	{
+		UnityEngine.Random.InitState(1);
+		RunTutorialToTheHand("Tilt");
+		EngineHost.Run(0.5f);
+		Assert.Equal(0.1, Time.timeScale, 3);
+	}
+
+	/// <summary>
+	/// Rule: the car tutorial's stop in slow motion brings time back to 0.8 for good, also after a
+	/// pause.
+	/// </summary>
+	[Fact]
+	public void GuidedStopEndsTheSlowMotionAlsoAfterAPause()
+	{
+		RunTutorialToTheHand("Car");
+		EngineHost.Tap();
+		EngineHost.Frame(Frame);
+		Assert.Equal(0.8f, Time.timeScale);
+		GUIScript.instance.PauseGame();
+		GUIScript.instance.UnpauseGame();
+		EngineHost.Run(1);
+		Assert.Equal(0.8f, Time.timeScale);
+	}
+
+	/// <summary>
 	/// Rule: ending a mode's tutorial sets its "...ModeTutorial" flag to 1 and restarts it as a
 	/// normal run; restoring it sets the flag to 0 and "...TutorialReset" to 1, so the tutorial
 	/// comes back without the intro screen.

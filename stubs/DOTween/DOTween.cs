@@ -58,11 +58,19 @@ namespace DG.Tweening
         /// </summary>
         public static int Kill(object id, bool complete = false)
         {
+            return KillWhere(t => t.id != null && Equals(t.id, id), complete);
+        }
+
+        /// <summary>
+        /// Removes the tweens that match, as Kill does; returns how many.
+        /// </summary>
+        internal static int KillWhere(Predicate<Tween> match, bool complete = false)
+        {
             DropIfReset();
             int count = 0;
             foreach (Tween t in tweens.ToArray())
             {
-                if (t.killed || t.id == null || !Equals(t.id, id))
+                if (t.killed || !match(t))
                     continue;
                 count++;
                 if (complete)

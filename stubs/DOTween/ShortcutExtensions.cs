@@ -137,6 +137,14 @@ namespace DG.Tweening
         }
 
         /// <summary>
+        /// Removes every tween whose target is this transform, without completing it; returns how many.
+        /// </summary>
+        public static int DOKill(this Transform target)
+        {
+            return DOTween.KillWhere(t => ReferenceEquals(t.target, target));
+        }
+
+        /// <summary>
         /// Blends material.color (all four channels) to endValue.
         /// </summary>
         public static Tweener DOColor(this Material target, Color endValue, float duration)
