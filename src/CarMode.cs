@@ -787,6 +787,9 @@ public class CarMode: MonoBehaviour {
     /// unless NoPlayerInput already dropped it.
     /// </summary>
     public void GameOver(bool crash) {
+        // A car that reaches the ball after a miss does not end the run a second time.
+        if (gameOver)
+            return;
 
         gameOver = true;
 

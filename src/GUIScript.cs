@@ -559,10 +559,11 @@ public class GUIScript : MonoBehaviour
             ClickGift();
             return;
         }
-        // Disabling the button blocks repeat rewards; the 30 crystals are added before the video
-        // is shown.
+        // Disabling the button blocks repeat rewards; the 30 crystals are added and saved before
+        // the video is shown.
         VideoCircle.GetComponent<Button> ().enabled = false;		
 		AddCrystal (30);
+		SaveCrystalsToPlayerPrefs ();
         AdManager.singleton.ShowVideo(true);
 		StartCoroutine (ChangeImage ());
 	}
@@ -598,6 +599,7 @@ public class GUIScript : MonoBehaviour
             VideoCircle.transform.parent.GetComponent<Animator>().enabled = false;
         }
         AddCrystal(crystalTmp);
+        SaveCrystalsToPlayerPrefs();
 
         gift = false;
 

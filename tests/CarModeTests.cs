@@ -116,7 +116,7 @@ public class CarModeTests : GameTest
 
 	/// <summary>
 	/// Rule: a block stopped with its car in the player's lane sends that car into the player: the
-	/// crash (layer 9) ends the run.
+	/// crash (layer 9) ends the run, and a crash after a miss does not end it again.
 	/// </summary>
 	[Fact]
 	public void CrashWithACarEndsTheRun()
@@ -136,6 +136,18 @@ public class CarModeTests : GameTest
 		EngineHost.Run(1.5f);
 		Assert.NotNull(GameObject.Find("GameOver"));
 		Assert.Equal("1", TextOf("Score"));
+
+		// After a miss a car that reaches the ball crashes it, but the run ends only once.
+		EngineHost.Run(2);
+		Press("TryAgain");
+		EngineHost.Frame(Frame);
+		StopAt(FrontBlock<CarMode>("blockOrder"), new Vector3(-6.5f, 0, 0));
+		ball = GameObject.Find("ZeBall").transform;
+		List<Transform> cars = GameObject.Find("GameManager").GetComponent<CarManager>().cars;
+		cars[cars.Count - 1].position = ball.position;
+		EngineHost.Run(3);
+		Assert.True(ball.GetChild(1).GetChild(0).gameObject.activeSelf);
+		Assert.Equal(2, AdManager.singleton.GetGameOverCounter());
 	}
 
 	/// <summary>

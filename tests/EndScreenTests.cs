@@ -82,7 +82,8 @@ public class EndScreenTests : GameTest
 
 	/// <summary>
 	/// Job 11: the first end screen offers a gift of 10, 15 or 20 crystals, the second a video
-	/// worth 30; with 100 crystals the third offers an unlock, which takes 100 for a random skin.
+	/// worth 30, each saved at once; with 100 crystals the third offers an unlock, which takes 100
+	/// for a random skin.
 	/// </summary>
 	[Fact]
 	public void EndScreenRewardsGiftVideoAndUnlock()
@@ -96,6 +97,7 @@ public class EndScreenTests : GameTest
 		int gift = int.Parse(TextOf("Crystals")) - 70;
 		Assert.Contains(gift, new[] { 10, 15, 20 });
 		Assert.Equal("Gift" + gift, Circle);
+		Assert.Equal(70 + gift, PlayerPrefs.GetInt("CrystalScore"));
 
 		TryAgain();
 		PlayRun(0);
@@ -105,6 +107,7 @@ public class EndScreenTests : GameTest
 		EngineHost.Run(0.5f);
 		Assert.Contains("Ad: rewarded video shown", EngineHost.Printed);
 		Assert.Equal((100 + gift).ToString(), TextOf("Crystals"));
+		Assert.Equal(100 + gift, PlayerPrefs.GetInt("CrystalScore"));
 		Assert.Equal("VideoWatched", Circle);
 
 		TryAgain();
