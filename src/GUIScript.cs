@@ -220,6 +220,8 @@ public class GUIScript : MonoBehaviour
 		{
 			if (Input.GetKey (KeyCode.Escape)) 
 			{
+				// An open instruction screen is closed first, so it does not stay up over the menu.
+				FindObjectOfType<Instructions> ().HideOpenInstructions ();
 				LoadMainMenu ();
 			}
 		}

@@ -176,6 +176,18 @@ public class Instructions : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Hides the instruction screen if one is up, so that leaving the scene does not leave it
+	/// open.
+	/// </summary>
+	public void HideOpenInstructions()
+	{
+		if (currentIns.activeSelf) 
+		{
+			HideInstructions ();
+		}
+	}
+
 	void DisableStaticBackground()
 	{
 		// -1 sets every bit, so the camera draws all layers again.

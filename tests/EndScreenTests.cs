@@ -46,8 +46,8 @@ public class EndScreenTests : GameTest
 
 	/// <summary>
 	/// Job 10 and rule: the end screen shows the score and the best, which is saved only when
-	/// beaten; try again starts a new run; the menu button and Escape lead back to the menu; the
-	/// third end screen shows an interstitial.
+	/// beaten; try again starts a new run; the menu button and Escape lead back to the menu, Escape
+	/// also from the instructions, which it closes; the third end screen shows an interstitial.
 	/// </summary>
 	[Fact]
 	public void EndScreenShowsScoreAndBestAndLeadsOn()
@@ -75,9 +75,12 @@ public class EndScreenTests : GameTest
 		EngineHost.Frame(Frame);
 		PlayRun(0);
 		Assert.Equal(1, Printed("Ad: interstitial shown"));
+		Press("Instructions");
 		EngineHost.Key(KeyCode.Escape);
 		EngineHost.Frame(Frame);
 		Assert.Equal(0, Scene);
+		Assert.Null(GameObject.Find("EasyInstructions"));
+		Assert.NotNull(GameObject.Find("CrystalGroup"));
 	}
 
 	/// <summary>
