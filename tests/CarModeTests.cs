@@ -1,4 +1,4 @@
-// Tests of car mode (job 8): stops and misses, traffic, knocks and crashes, and its difficulty
+// Tests of car mode: stops and misses, traffic, knocks and crashes, and its difficulty
 // steps.
 using System.Collections.Generic;
 using DG.Tweening;
@@ -21,7 +21,7 @@ public class CarModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 8: a player who taps as each block passes the marker scores every stop; the car turns
+	/// A player who taps as each block passes the marker scores every stop; the car turns
 	/// with the road, the cars on stopped blocks drive off and some fall where the road ends; a
 	/// missing tap ends the run.
 	/// </summary>
@@ -56,7 +56,7 @@ public class CarModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: a stop counts up to 6 off the marker across the road and up to the block's width
+	/// A stop counts up to 6 off the marker across the road and up to the block's width
 	/// (12) away; beyond either the run ends.
 	/// </summary>
 	[Fact]
@@ -78,7 +78,7 @@ public class CarModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: a moving block's puncher (layer 12) knocks a car off the road, to be parked below it;
+	/// A moving block's puncher (layer 12) knocks a car off the road, to be parked below it;
 	/// a stopped block's does not.
 	/// </summary>
 	[Fact]
@@ -115,7 +115,7 @@ public class CarModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: a block stopped with its car in the player's lane sends that car into the player: the
+	/// A block stopped with its car in the player's lane sends that car into the player: the
 	/// crash (layer 9) ends the run, and a crash after a miss does not end it again.
 	/// </summary>
 	[Fact]
@@ -151,7 +151,7 @@ public class CarModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: the time scale rises from 0.6 by 8.5% below 0.8, by 0.75% up to 1 and by 0.5% above,
+	/// The time scale rises from 0.6 by 8.5% below 0.8, by 0.75% up to 1 and by 0.5% above,
 	/// and stops once it reaches 1.2.
 	/// </summary>
 	[Fact]

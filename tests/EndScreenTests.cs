@@ -1,4 +1,4 @@
-// Tests of the end screen (jobs 10 and 11): score and best, the ways back, ads, rewards and the
+// Tests of the end screen: score and best, the ways back, ads, rewards and the
 // rate dialogue.
 using System.Collections.Generic;
 using System.Linq;
@@ -45,7 +45,7 @@ public class EndScreenTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 10 and rule: the end screen shows the score and the best, which is saved only when
+	/// The end screen shows the score and the best, which is saved only when
 	/// beaten; try again starts a new run; the menu button and Escape lead back to the menu, Escape
 	/// also from the instructions, which it closes; the third end screen shows an interstitial.
 	/// </summary>
@@ -84,7 +84,7 @@ public class EndScreenTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 11: the first end screen offers a gift of 10, 15 or 20 crystals, the second a video
+	/// The first end screen offers a gift of 10, 15 or 20 crystals, the second a video
 	/// worth 30, each saved at once; with 100 crystals the third offers an unlock, which takes 100
 	/// for a random skin.
 	/// </summary>
@@ -122,7 +122,7 @@ public class EndScreenTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: the end screens of a session show an interstitial on every third, offer the ready
+	/// The end screens of a session show an interstitial on every third, offer the ready
 	/// video on the second of three, a gift on the first and on the fifteenth after a gift, and
 	/// refresh the banner on the tenth; when the video holds the circle at fifteen, the gift comes
 	/// one end screen later.
@@ -149,7 +149,7 @@ public class EndScreenTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: the rate dialogue stands in for the end screen once, from the thirtieth round on, on
+	/// The rate dialogue stands in for the end screen once, from the thirtieth round on, on
 	/// a new best score.
 	/// </summary>
 	[Fact]

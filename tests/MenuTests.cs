@@ -15,7 +15,7 @@ public class MenuTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 1: the menu shows the saved crystals and the mode buttons; Easy starts scene 4.
+	/// The menu shows the saved crystals and the mode buttons; Easy starts scene 4.
 	/// </summary>
 	[Fact]
 	public void MenuShowsSavedCrystalsAndStartsEasyMode()
@@ -34,7 +34,7 @@ public class MenuTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 2: a crystal unlock takes the price, saves the rest and shows it; with fewer crystals
+	/// A crystal unlock takes the price, saves the rest and shows it; with fewer crystals
 	/// than the price nothing happens.
 	/// </summary>
 	[Fact]
@@ -58,7 +58,7 @@ public class MenuTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: crystals equal to the price are enough; the mode then starts from its button.
+	/// Crystals equal to the price are enough; the mode then starts from its button.
 	/// </summary>
 	[Fact]
 	public void PriceEqualToTheCrystalsUnlocksTheMode()
@@ -73,7 +73,7 @@ public class MenuTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 3: with no video ready the loading screen shows until the ad network has one, then the
+	/// With no video ready the loading screen shows until the ad network has one, then the
 	/// video plays and the mode unlocks; so too on a menu reached from a paused run.
 	/// </summary>
 	[Fact]
@@ -105,7 +105,7 @@ public class MenuTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 4: a locked mode's button does nothing; once unlocked, Normal, Tilt and Car start scenes
+	/// A locked mode's button does nothing; once unlocked, Normal, Tilt and Car start scenes
 	/// 1, 2 and 3.
 	/// </summary>
 	[Fact]
@@ -130,7 +130,7 @@ public class MenuTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 14: instructions show and hide on the menu (without the restore button) and on each
+	/// Instructions show and hide on the menu (without the restore button) and on each
 	/// mode's end screen, where the restore button brings the mode's tutorial back.
 	/// </summary>
 	[Fact]
@@ -176,7 +176,7 @@ public class MenuTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 15: the sound button mutes all four sources of "PermanentAudioSource" and unmutes them.
+	/// The sound button mutes all four sources of "PermanentAudioSource" and unmutes them.
 	/// </summary>
 	[Fact]
 	public void SoundButtonMutesAndUnmutesAllFourSources()
@@ -201,7 +201,7 @@ public class MenuTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 16: the rate, Facebook and website buttons open their addresses.
+	/// The rate, Facebook and website buttons open their addresses.
 	/// </summary>
 	[Fact]
 	public void LinksOpenTheirAddresses()
@@ -219,7 +219,7 @@ public class MenuTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 21: resetting progress deletes what was saved, crystals included, so an unlocked mode is locked again.
+	/// Resetting progress deletes what was saved, crystals included, so an unlocked mode is locked again.
 	/// </summary>
 	[Fact]
 	public void ResetProgressDeletesTheSavedProgress()

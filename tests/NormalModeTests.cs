@@ -1,4 +1,4 @@
-// Tests of normal mode (job 5): stops, cuts and misses, and its difficulty steps.
+// Tests of normal mode: stops, cuts and misses, and its difficulty steps.
 using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
@@ -20,7 +20,7 @@ public class NormalModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 5: a player who taps as each block passes the marker scores every stop with a perfect
+	/// A player who taps as each block passes the marker scores every stop with a perfect
 	/// stop, the path turns, the ball collects the crystals; a missing tap ends the run.
 	/// </summary>
 	[Fact]
@@ -51,7 +51,7 @@ public class NormalModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: a stop under 0.95 from the marker is perfect (snapped, full width, melody); one at 1
+	/// A stop under 0.95 from the marker is perfect (snapped, full width, melody); one at 1
 	/// cuts the block to the width less the overlap; one beyond that new width misses and ends
 	/// the run.
 	/// </summary>
@@ -82,7 +82,7 @@ public class NormalModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: the time scale rises from 0.6 by 15% below 0.8, by 7.5% up to 1 and by 2.5% above,
+	/// The time scale rises from 0.6 by 15% below 0.8, by 7.5% up to 1 and by 2.5% above,
 	/// and stops once it reaches 2.
 	/// </summary>
 	[Fact]

@@ -34,7 +34,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 12: the end screen reports the score to the mode's board and unlocks the point
+	/// The end screen reports the score to the mode's board and unlocks the point
 	/// achievements it reaches; the leaderboard button shows them.
 	/// </summary>
 	[Fact]
@@ -57,7 +57,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 13: pause freezes time and the mode ignores taps; resume restores the time scale and
+	/// Pause freezes time and the mode ignores taps; resume restores the time scale and
 	/// the mode takes taps again.
 	/// </summary>
 	[Fact]
@@ -84,7 +84,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 17: after 120 s the first storm comes: thunder and lightning, rain a second later, rain
+	/// After 120 s the first storm comes: thunder and lightning, rain a second later, rain
 	/// on the camera for 23 s, then clear weather.
 	/// </summary>
 	[Fact]
@@ -111,7 +111,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: the weather timer counts real time, so a paused game gets its first storm at 120 s
+	/// The weather timer counts real time, so a paused game gets its first storm at 120 s
 	/// too; each next storm follows after a whole 120 to 359 s.
 	/// </summary>
 	[Fact]
@@ -138,7 +138,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 18: the tiles' colour goes through the colours in turn, every 8 s, starting over after
+	/// The tiles' colour goes through the colours in turn, every 8 s, starting over after
 	/// the last, and the tiles and the background blend towards the current colours.
 	/// </summary>
 	[Fact]
@@ -175,7 +175,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 19: the ball skin that an end-screen unlock selects (every car is owned, so it picks a
+	/// The ball skin that an end-screen unlock selects (every car is owned, so it picks a
 	/// ball) is the one the next run loads.
 	/// </summary>
 	[Fact]
@@ -199,7 +199,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 20: the sky mesh is turned inside out (normals and winding flipped, collider included),
+	/// The sky mesh is turned inside out (normals and winding flipped, collider included),
 	/// and resuming a paused run restarts the vignette (off for a frame, then on again).
 	/// </summary>
 	[Fact]
@@ -224,7 +224,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: LoadTexture maps SelectedBall 0 to the default skin and each range of ten to its set
+	/// LoadTexture maps SelectedBall 0 to the default skin and each range of ten to its set
 	/// (1-10 set 1, ... 51-53 set 6) on the ball's mesh.
 	/// </summary>
 	[Fact]
@@ -249,7 +249,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: LoadCar maps SelectedCar to its model (prefab) and texture, both meshes textured, at
+	/// LoadCar maps SelectedCar to its model (prefab) and texture, both meshes textured, at
 	/// the edges of each range from 0 to 35.
 	/// </summary>
 	[Fact]
@@ -279,7 +279,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: with every ball and car owned, 100 crystals bring no unlock prompt and nothing is taken.
+	/// With every ball and car owned, 100 crystals bring no unlock prompt and nothing is taken.
 	/// </summary>
 	[Fact]
 	public void NoUnlockWhenEveryItemIsOwned()
@@ -298,7 +298,7 @@ public class ProgressTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: CarManager shuffles its cars once (seeded) and then takes them in that order, round and
+	/// CarManager shuffles its cars once (seeded) and then takes them in that order, round and
 	/// round, so a car comes again only after all the others. Played as the car tutorial.
 	/// </summary>
 	[Fact]

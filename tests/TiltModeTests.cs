@@ -1,4 +1,4 @@
-// Tests of tilt mode (job 6) and easy mode (job 7): the tap windows of plain tiles and flippers,
+// Tests of tilt mode and easy mode: the tap windows of plain tiles and flippers,
 // the ball's fall and the difficulty steps.
 using System.Collections.Generic;
 using DG.Tweening;
@@ -56,7 +56,7 @@ public class TiltModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 6: a player who taps as each tile crosses the path scores each one, flippers after
+	/// A player who taps as each tile crosses the path scores each one, flippers after
 	/// their flip; a missing tap ends the run.
 	/// </summary>
 	[Fact]
@@ -84,7 +84,7 @@ public class TiltModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Job 7: easy mode has no flippers, and crystals on about one tile in four (tilt mode: one in
+	/// Easy mode has no flippers, and crystals on about one tile in four (tilt mode: one in
 	/// two); the ball collects them.
 	/// </summary>
 	[Fact]
@@ -108,7 +108,7 @@ public class TiltModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: a plain tile scores within 6.1 of the path, a right flipper from -0.1 to 12.1 and a
+	/// A plain tile scores within 6.1 of the path, a right flipper from -0.1 to 12.1 and a
 	/// left one from -12.1 to 0.1, the flippers half a second after the tap; a tap outside ends the
 	/// run. Tiles of other kinds are stopped on the path.
 	/// </summary>
@@ -141,7 +141,7 @@ public class TiltModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: the ball rolls on over a stopped tile and falls where the next tile was not stopped,
+	/// The ball rolls on over a stopped tile and falls where the next tile was not stopped,
 	/// which ends the run while that tile is still on its way.
 	/// </summary>
 	[Fact]
@@ -169,7 +169,7 @@ public class TiltModeTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: every 5 s of game time the time scale rises from 0.8 by 10% below 1 and by 2.5%
+	/// Every 5 s of game time the time scale rises from 0.8 by 10% below 1 and by 2.5%
 	/// above, and stops once it reaches 2.
 	/// </summary>
 	[Fact]

@@ -1,4 +1,4 @@
-// Tests of the tutorials (job 9): the intro screen, the guided stops, the end-tutorial button and
+// Tests of the tutorials: the intro screen, the guided stops, the end-tutorial button and
 // the tutorial flags.
 using UnityEngine;
 using Xunit;
@@ -6,7 +6,7 @@ using Xunit;
 public class TutorialTests : GameTest
 {
 	/// <summary>
-	/// Job 9: on first play the intro screen holds time until a tap; an early tap only flashes;
+	/// On first play the intro screen holds time until a tap; an early tap only flashes;
 	/// near the stop time slows down with the hand shown and freezes on the marker, where a tap
 	/// is a perfect stop; after four stops the end-tutorial button leads to a normal run.
 	/// </summary>
@@ -76,7 +76,7 @@ public class TutorialTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: near the stop the tilt tutorial eases time down to 0.1 and holds it there.
+	/// Near the stop the tilt tutorial eases time down to 0.1 and holds it there.
 	/// </summary>
 	[Fact]
 	public void TiltSlowMotionSettlesAtATenth()
@@ -88,7 +88,7 @@ public class TutorialTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: the car tutorial's stop in slow motion brings time back to 0.8 for good, also after a
+	/// The car tutorial's stop in slow motion brings time back to 0.8 for good, also after a
 	/// pause.
 	/// </summary>
 	[Fact]
@@ -105,7 +105,7 @@ public class TutorialTests : GameTest
 	}
 
 	/// <summary>
-	/// Rule: ending a mode's tutorial sets its "...ModeTutorial" flag to 1 and restarts it as a
+	/// Ending a mode's tutorial sets its "...ModeTutorial" flag to 1 and restarts it as a
 	/// normal run; restoring it sets the flag to 0 and "...TutorialReset" to 1, so the tutorial
 	/// comes back without the intro screen.
 	/// </summary>
