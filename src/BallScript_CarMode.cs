@@ -46,7 +46,7 @@ public class BallScript_CarMode : MonoBehaviour {
         if (selectedCar == 0) {
             // Every car prefab must have a child 2, then its child 0, holding two MeshRenderers,
             // and both of them get the same texture.
-            GameObject prefab = Instantiate(prefabs[0], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[0], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -54,7 +54,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(0).GetComponent<MeshRenderer>().material.SetTexture("_MainTex",Resources.Load("Textures/Cars/Normal/Car_0_0_NormalCar") as Texture);
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex",Resources.Load("Textures/Cars/Normal/Car_0_0_NormalCar") as Texture);
         } else if (selectedCar > 0 && selectedCar < 4) {
-            GameObject prefab = Instantiate(prefabs[0], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[0], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -63,7 +63,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/Normal/Car_0_" + selectedCar + "_NormalCar") as Texture);
         } //Combi
         else if (selectedCar > 3 && selectedCar < 8) {
-            GameObject prefab = Instantiate(prefabs[1], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[1], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -72,7 +72,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/Combi/Car_0_" + selectedCar + "_Combi") as Texture);
         } //Van
         else if (selectedCar > 7 && selectedCar < 12) {
-            GameObject prefab = Instantiate(prefabs[2], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[2], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -83,7 +83,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/Van/Car_2_" + selectedCar + "_Van") as Texture);
         } //Truck
         else if (selectedCar > 11 && selectedCar < 16) {
-            GameObject prefab = Instantiate(prefabs[3], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[3], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -92,7 +92,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/Truck/Car_3_" + selectedCar + "_Truck") as Texture);
         }//LKW
         else if (selectedCar > 15 && selectedCar < 20) {
-            GameObject prefab = Instantiate(prefabs[4], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[4], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -101,7 +101,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/LKW/Car_4_" + selectedCar + "_LKW") as Texture);
         }//Limo
         else if (selectedCar > 19 && selectedCar < 24) {
-            GameObject prefab = Instantiate(prefabs[5], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[5], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -111,7 +111,7 @@ public class BallScript_CarMode : MonoBehaviour {
         }
         //Taxi
         else if (selectedCar == 24) {
-            GameObject prefab = Instantiate(prefabs[6], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[6], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -121,7 +121,7 @@ public class BallScript_CarMode : MonoBehaviour {
         }
         //Walze
         else if (selectedCar > 24 && selectedCar < 27) {
-            GameObject prefab = Instantiate(prefabs[7], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[7], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -130,7 +130,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/Walze/Car_7_" + selectedCar + "_Walze") as Texture);
         }//Ambulance
         else if (selectedCar == 27) {
-            GameObject prefab = Instantiate(prefabs[8], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[8], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -139,7 +139,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/Ambulance/Car_8_" + selectedCar + "_Ambulance") as Texture);
         }//Police
         else if (selectedCar == 28) {
-            GameObject prefab = Instantiate(prefabs[9], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[9], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -148,7 +148,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/Police/Car_9_" + selectedCar + "_Police") as Texture);
         }//Lambo
         else if (selectedCar > 28 && selectedCar < 33) {
-            GameObject prefab = Instantiate(prefabs[10], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[10], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -157,7 +157,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/Lambo/Car_10_" + selectedCar + "_Lambo") as Texture);
         } //Rolls
         else if (selectedCar > 32 && selectedCar < 35) {
-            GameObject prefab = Instantiate(prefabs[11], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[11], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);
@@ -166,7 +166,7 @@ public class BallScript_CarMode : MonoBehaviour {
             prefab.transform.GetChild(2).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Cars/Rolls/Car_999_" + selectedCar + "_Rolls") as Texture);
         }//Tank
         else if (selectedCar == 35) {
-            GameObject prefab = Instantiate(prefabs[12], Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject prefab = Instantiate(prefabs[12], Vector3.zero, Quaternion.identity);
             prefab.transform.SetParent(this.transform);
             prefab.transform.SetAsLastSibling();
             prefab.transform.localScale = new Vector3(1, 1, 1);

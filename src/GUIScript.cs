@@ -68,7 +68,7 @@ public class GUIScript : MonoBehaviour
 		else 
 		{
 			DestroyObject (this.gameObject);
-		};
+		}
 
 		DontDestroyOnLoad (this.gameObject);
 

@@ -1103,7 +1103,7 @@ public class GameOneRework : MonoBehaviour
         // turn.
         if (cuttedBlocks.Count < 2)
         {
-            Transform cuttedBlock = Instantiate(block, block.position, Quaternion.identity) as Transform;
+            Transform cuttedBlock = Instantiate(block, block.position, Quaternion.identity);
             var cuttedMaterial = cuttedBlock.GetComponent<MeshRenderer>();
             cuttedMaterial.material.SetColor("_MainColor", new Color(1f, 1f, 1f, 1f));
             cuttedMaterial.material.SetColor("_LightmapColor", new Color(1f, 1f, 1f, 1f));

@@ -299,8 +299,7 @@ public class GameTwoRework : MonoBehaviour
             {
                 // Touches over UI elements are ignored, so pressing a button does not also stop a
                 // block.
-                if (EventSystem.current.IsPointerOverGameObject(Input.GetTouch(i).fingerId)) { }
-                else
+                if (!EventSystem.current.IsPointerOverGameObject(Input.GetTouch(i).fingerId))
                 {
                     if (tutorialStart) { DisableScreen(); }
                     else { StopBlock(); }

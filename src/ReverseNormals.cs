@@ -5,7 +5,7 @@ public class ReverseNormals : MonoBehaviour
 {
 	private void Start()
 	{
-		MeshFilter meshFilter = base.GetComponent(typeof(MeshFilter)) as MeshFilter;
+		MeshFilter meshFilter = GetComponent<MeshFilter>();
 		if (meshFilter != null)
 		{
 			// Reading mesh gives this object its own copy, so the shared mesh asset is not
@@ -31,6 +31,6 @@ public class ReverseNormals : MonoBehaviour
 				mesh.SetTriangles(triangles, j);
 			}
 		}
-		base.GetComponent<MeshCollider>().sharedMesh = meshFilter.mesh;
+		GetComponent<MeshCollider>().sharedMesh = meshFilter.mesh;
 	}
 }

@@ -34,62 +34,62 @@ public class UnlockScript : MonoBehaviour
 	{
 		// Child order matters: child 0 must be the crystal unlock button and child 1 the video
 		// unlock button.
-		this.myUnlockCoin = base.transform.GetChild(0).gameObject;
-		this.myUnlockVideo = base.transform.GetChild(1).gameObject;
-		switch (this.mode)
+		myUnlockCoin = transform.GetChild(0).gameObject;
+		myUnlockVideo = transform.GetChild(1).gameObject;
+		switch (mode)
 		{
 		case Mode.Normal:
-			this.myString = "NormalUnlocked";
+			myString = "NormalUnlocked";
 			// A missing key is written as 0 so the key exists from the first launch; any nonzero
 			// value takes the unlocked branch.
 			if (!PlayerPrefs.HasKey("NormalUnlocked") || PlayerPrefs.GetInt("NormalUnlocked") == 0)
 			{
 				PlayerPrefs.SetInt("NormalUnlocked", 0);
-				this.renderTexture = this.lockedTexture;
+				renderTexture = lockedTexture;
 			}
 			else
 			{
-				this.renderTexture = this.unlockedTexture;
-				this.myUnlockCoin.SetActive(value: false);
-				this.myUnlockVideo.SetActive(value: false);
+				renderTexture = unlockedTexture;
+				myUnlockCoin.SetActive(false);
+				myUnlockVideo.SetActive(false);
 			}
 			break;
 		case Mode.Car:
-			this.myString = "CarUnlocked";
+			myString = "CarUnlocked";
 			if (!PlayerPrefs.HasKey("CarUnlocked") || PlayerPrefs.GetInt("CarUnlocked") == 0)
 			{
 				PlayerPrefs.SetInt("CarUnlocked", 0);
-				this.renderTexture = this.lockedTexture;
+				renderTexture = lockedTexture;
 			}
 			else
 			{
-				this.renderTexture = this.unlockedTexture;
-				this.myUnlockCoin.SetActive(value: false);
-				this.myUnlockVideo.SetActive(value: false);
+				renderTexture = unlockedTexture;
+				myUnlockCoin.SetActive(false);
+				myUnlockVideo.SetActive(false);
 			}
 			break;
 		case Mode.Tilt:
-			this.myString = "TiltUnlocked";
+			myString = "TiltUnlocked";
 			if (!PlayerPrefs.HasKey("TiltUnlocked") || PlayerPrefs.GetInt("TiltUnlocked") == 0)
 			{
 				PlayerPrefs.SetInt("TiltUnlocked", 0);
-				this.renderTexture = this.lockedTexture;
+				renderTexture = lockedTexture;
 			}
 			else
 			{
-				this.renderTexture = this.unlockedTexture;
-				this.myUnlockCoin.SetActive(value: false);
-				this.myUnlockVideo.SetActive(value: false);
+				renderTexture = unlockedTexture;
+				myUnlockCoin.SetActive(false);
+				myUnlockVideo.SetActive(false);
 			}
 			break;
 		}
-		base.GetComponent<Image>().sprite = this.renderTexture;
+		GetComponent<Image>().sprite = renderTexture;
 	}
 
 	public void OnClickMain()
 	{
 		// StartGameMode numbers don't follow the enum order: Normal starts 1, Tilt 2, Car 3.
-		switch (this.mode)
+		switch (mode)
 		{
 		case Mode.Normal:
 			if (PlayerPrefs.GetInt("NormalUnlocked") == 1)
@@ -121,13 +121,13 @@ public class UnlockScript : MonoBehaviour
 	public void OnClickUnlock(bool crystal)
 	{
 		bool flag = false;
-		switch (this.mode)
+		switch (mode)
 		{
 		case Mode.Normal:
 			if (crystal)
 			{
 				// A score equal to the price is enough; below it the click changes nothing.
-				if (PlayerPrefs.GetInt("CrystalScore") < this.price)
+				if (PlayerPrefs.GetInt("CrystalScore") < price)
 				{
 					return;
 				}
@@ -141,10 +141,10 @@ public class UnlockScript : MonoBehaviour
 				if (!AdManager.singleton.IsVideoAvailable())
 				{
 					AdManager.singleton.FetchVideo2();
-					this.delay = true;
+					delay = true;
 					return;
 				}
-				AdManager.singleton.ShowVideo(value: true);
+				AdManager.singleton.ShowVideo(true);
 				PlayerPrefs.SetInt("NormalUnlocked", 1);
 				flag = true;
 			}
@@ -152,7 +152,7 @@ public class UnlockScript : MonoBehaviour
 		case Mode.Car:
 			if (crystal)
 			{
-				if (PlayerPrefs.GetInt("CrystalScore") < this.price)
+				if (PlayerPrefs.GetInt("CrystalScore") < price)
 				{
 					return;
 				}
@@ -164,10 +164,10 @@ public class UnlockScript : MonoBehaviour
 				if (!AdManager.singleton.IsVideoAvailable())
 				{
 					AdManager.singleton.FetchVideo2();
-					this.delay = true;
+					delay = true;
 					return;
 				}
-				AdManager.singleton.ShowVideo(value: true);
+				AdManager.singleton.ShowVideo(true);
 				PlayerPrefs.SetInt("CarUnlocked", 1);
 				flag = true;
 			}
@@ -175,7 +175,7 @@ public class UnlockScript : MonoBehaviour
 		case Mode.Tilt:
 			if (crystal)
 			{
-				if (PlayerPrefs.GetInt("CrystalScore") < this.price)
+				if (PlayerPrefs.GetInt("CrystalScore") < price)
 				{
 					return;
 				}
@@ -187,11 +187,11 @@ public class UnlockScript : MonoBehaviour
 				if (!AdManager.singleton.IsVideoAvailable())
 				{
 					AdManager.singleton.FetchVideo2();
-					this.delay = true;
+					delay = true;
 					return;
 				}
 				PlayerPrefs.SetInt("TiltUnlocked", 1);
-				AdManager.singleton.ShowVideo(value: true);
+				AdManager.singleton.ShowVideo(true);
 				flag = true;
 			}
 			break;
@@ -204,19 +204,19 @@ public class UnlockScript : MonoBehaviour
 		{
 			// Crystals are deducted only after the unlock key is stored, then saved and the score
 			// display refreshed.
-			GUIScript.instance.AddCrystal(-this.price);
+			GUIScript.instance.AddCrystal(-price);
 			GUIScript.instance.SaveCrystalsToPlayerPrefs();
 			GameObject.Find("Crystal_Score").GetComponent<GetCrystalUI>().UpdateMe();
 			AudioManager.PlayClip(AudioManager.AudioClips.VideoWatched);
-			base.GetComponent<Image>().sprite = this.unlockedTexture;
-			this.myUnlockCoin.SetActive(value: false);
-			this.myUnlockVideo.SetActive(value: false);
+			GetComponent<Image>().sprite = unlockedTexture;
+			myUnlockCoin.SetActive(false);
+			myUnlockVideo.SetActive(false);
 		}
 		else
 		{
 			// Requests the next video so a later video unlock need not wait.
 			AdManager.singleton.FetchVideo2();
-			StartCoroutine(this.ChangeImage());
+			StartCoroutine(ChangeImage());
 		}
 	}
 
@@ -224,21 +224,21 @@ public class UnlockScript : MonoBehaviour
 	{
 		// While delay is set, the loading screen stays open every frame until a video is
 		// available.
-		if (this.delay)
+		if (delay)
 		{
-			if (!this.loadingScreen.activeSelf)
+			if (!loadingScreen.activeSelf)
 			{
-				this.loadingScreen.SetActive(value: true);
+				loadingScreen.SetActive(true);
 			}
 			if (AdManager.singleton.IsVideoAvailable())
 			{
-				this.loadingScreen.SetActive(value: false);
-				AdManager.singleton.ShowVideo(value: true);
+				loadingScreen.SetActive(false);
+				AdManager.singleton.ShowVideo(true);
 				AdManager.singleton.FetchVideo2();
 				// myString was set in Awake, so this writes the key for this button's mode.
-				PlayerPrefs.SetInt(this.myString, 1);
-				this.delay = false;
-				StartCoroutine(this.ChangeImage());
+				PlayerPrefs.SetInt(myString, 1);
+				delay = false;
+				StartCoroutine(ChangeImage());
 			}
 		}
 	}
@@ -247,9 +247,9 @@ public class UnlockScript : MonoBehaviour
 	{
 		// The sprite swap and button hiding happen 0.25 s after the unlock.
 		yield return new WaitForSeconds(0.25f);
-		base.GetComponent<Image>().sprite = this.unlockedTexture;
-		this.myUnlockCoin.SetActive(value: false);
-		this.myUnlockVideo.SetActive(value: false);
+		GetComponent<Image>().sprite = unlockedTexture;
+		myUnlockCoin.SetActive(false);
+		myUnlockVideo.SetActive(false);
 		AudioManager.PlayClip(AudioManager.AudioClips.VideoWatched);
 	}
 

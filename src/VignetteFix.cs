@@ -8,8 +8,8 @@ public class VignetteFix : MonoBehaviour
 
 	public void Start()
 	{
-		this.vignetteObject = base.transform.GetChild(0).gameObject;
-		this.vignetteAnimator = this.vignetteObject.GetComponent<Animator>();
+		vignetteObject = transform.GetChild(0).gameObject;
+		vignetteAnimator = vignetteObject.GetComponent<Animator>();
 	}
 
 	/// <summary>
@@ -17,15 +17,15 @@ public class VignetteFix : MonoBehaviour
 	/// </summary>
 	public void Disable()
 	{
-		this.vignetteObject.SetActive(value: false);
-		StartCoroutine(this.Enable());
+		vignetteObject.SetActive(false);
+		StartCoroutine(Enable());
 	}
 
 	public System.Collections.IEnumerator Enable()
 	{
 		// A zero-second wait still resumes no earlier than the next frame.
 		yield return new WaitForSeconds(0f);
-		this.vignetteObject.SetActive(value: true);
-		this.vignetteAnimator.SetInteger("New Int", 2);
+		vignetteObject.SetActive(true);
+		vignetteAnimator.SetInteger("New Int", 2);
 	}
 }
