@@ -32,7 +32,7 @@ public class AdManager : MonoBehaviour
 		ShowBanner();
 		// GUIScript offers a video on an end screen only when one is already ready and never asks
 		// for one itself, so one is requested now and another after each video shown.
-		FetchVideo2();
+		FetchVideo();
 	}
 
 	public void ShowBanner()
@@ -63,7 +63,7 @@ public class AdManager : MonoBehaviour
 	/// <summary>
 	/// Requests a rewarded video; it is ready some frames later.
 	/// </summary>
-	public void FetchVideo2()
+	public void FetchVideo()
 	{
 		fyber.RequestVideo();
 	}
@@ -75,7 +75,7 @@ public class AdManager : MonoBehaviour
 	{
 		if (value && fyber.ShowVideo())
 		{
-			FetchVideo2();
+			FetchVideo();
 		}
 	}
 

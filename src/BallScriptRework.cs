@@ -9,8 +9,7 @@ public class BallScriptRework : MonoBehaviour
     protected float movementSpeed;
     private Transform mainCamera;
     private Transform marker;
-    private bool once;
-    private bool once2;
+    private bool fallStarted;
 
     void Start()
     {
@@ -27,35 +26,35 @@ public class BallScriptRework : MonoBehaviour
     {
         // Shop indices map to textures in groups of ten: 0 is the default, 1-10 set 1, 11-20 set
         // 2, and so on; 53 loads BallsyState6.2. A negative value sets no texture.
-        int cst = PlayerPrefs.GetInt("SelectedBall");
-        if (cst == 0)
+        int selectedBall = PlayerPrefs.GetInt("SelectedBall");
+        if (selectedBall == 0)
         {
             this.transform.GetChild(2).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Balls/100/BallsyState0") as Texture);
         }
-        else if (cst > 0 && cst < 11)
+        else if (selectedBall > 0 && selectedBall < 11)
         {
-            int fileNumber = cst-1;
+            int fileNumber = selectedBall-1;
             this.transform.GetChild(2).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Balls/100/BallsyState1." + fileNumber) as Texture);
         }
-        else if (cst > 10 && cst < 21)
+        else if (selectedBall > 10 && selectedBall < 21)
         {
-            int fileNumber = cst-11;
+            int fileNumber = selectedBall-11;
             this.transform.GetChild(2).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Balls/100/BallsyState2." + fileNumber) as Texture);
-        }else if (cst > 20 && cst < 31)
+        }else if (selectedBall > 20 && selectedBall < 31)
         {
-            int fileNumber = cst-21;
+            int fileNumber = selectedBall-21;
             this.transform.GetChild(2).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Balls/250/BallsyState3." + fileNumber) as Texture);
-        }else if (cst > 30 && cst < 41)
+        }else if (selectedBall > 30 && selectedBall < 41)
         {
-            int fileNumber = cst-31;
+            int fileNumber = selectedBall-31;
             this.transform.GetChild(2).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Balls/250/BallsyState4." + fileNumber) as Texture);
-        }else if (cst > 40 && cst < 51)
+        }else if (selectedBall > 40 && selectedBall < 51)
         {
-            int fileNumber = cst-41;
+            int fileNumber = selectedBall-41;
             this.transform.GetChild(2).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Balls/250/BallsyState5." + fileNumber) as Texture);
-        }else if (cst > 50)
+        }else if (selectedBall > 50)
         {
-            int fileNumber = cst-51;
+            int fileNumber = selectedBall-51;
             this.transform.GetChild(2).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", Resources.Load("Textures/Balls/999/BallsyState6." + fileNumber) as Texture);
         }
     }
@@ -107,9 +106,9 @@ public class BallScriptRework : MonoBehaviour
         marker.transform.parent = null;
         // The game-over shake, sound and drop must run only once, though this branch is reached
         // every frame while falling.
-        if (once2 != true)
+        if (!fallStarted)
         {
-            once2 = true;
+            fallStarted = true;
             ShakeCamera();
             CancelInvoke("MoveBall");
             this.transform.GetChild(0).GetChild(0).gameObject.SetActive(false);

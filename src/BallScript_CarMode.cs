@@ -11,7 +11,7 @@ public class BallScript_CarMode : MonoBehaviour {
     private Transform cameraAnchor;
     private Vector3 cameraAnchorDefaultLocalPosition;
     private Transform mainCamera;
-    private bool lerpMode, turnMode, once, once2;
+    private bool lerpMode, turnMode, fallStarted;
 
     private bool crashed;
 
@@ -184,7 +184,7 @@ public class BallScript_CarMode : MonoBehaviour {
         if(crashed) {return;}
         
         if (rotate) {
-            GameObject.Find("GameManager").GetComponent<CarMode>().theHack = false;
+            GameObject.Find("GameManager").GetComponent<CarMode>().turnPending = false;
             if (direction == 1) {
                 transform.GetChild(1).DOLocalRotate(new Vector3(0, 0, 0), .5f);
             }
@@ -289,10 +289,10 @@ public class BallScript_CarMode : MonoBehaviour {
         // where it is while the car drops away.
         cameraAnchor.transform.parent = null;
         // The fall sequence must start only once, otherwise a new tween and loop would be stacked
-        // on every frame; once2 is never reset in this class.
-        if (!once2) {
+        // on every frame; fallStarted is never reset in this class.
+        if (!fallStarted) {
             CancelInvoke("MoveBall");
-            once2 = true;
+            fallStarted = true;
             ShakeCamera();
             transform.DOPause();
             transform.GetChild(0).GetChild(2).GetChild(1).GetChild(0).gameObject.SetActive(false);

@@ -41,7 +41,7 @@ public class CarMode: MonoBehaviour {
     List<Transform> previousBlocks = new List<Transform>();
     CarManager carManager;
     private int previousDirection;
-    internal bool theHack;
+    internal bool turnPending;
     private int behindCounter = 0;
 
     private bool tutorial;
@@ -605,7 +605,7 @@ public class CarMode: MonoBehaviour {
             oldMarker.parent = marker;
             oldMarker.SetAsFirstSibling();
             SetMarkerPosition(currentBlock.position, true);
-        } else if (theHack) {
+        } else if (turnPending) {
             SetMarkerPosition(currentBlock.position, true);
         } else {
             SetMarkerPosition(currentBlock.position, false);
@@ -627,26 +627,26 @@ public class CarMode: MonoBehaviour {
     /// </summary>
     void DoDirectionChange() {
         amount++;
-        int tempDirection = direction;
+        int newDirection = direction;
 
         if (tutorial) {
             if (!tutorialEndButton.activeSelf && amount == 4)
                 tutorialEndButton.SetActive(true);
 
-            if (amount > 4) tempDirection = RandomizeDirection(true);
+            if (amount > 4) newDirection = RandomizeDirection(true);
         } else {
-            if (amount > 6 && amount < 11) tempDirection = RandomizeDirection(false);
-            else if (amount > 10) tempDirection = RandomizeDirection(true);
+            if (amount > 6 && amount < 11) newDirection = RandomizeDirection(false);
+            else if (amount > 10) newDirection = RandomizeDirection(true);
         }
         
         // RandomizeDirection can return the current direction, in which case the count keeps
         // growing.
-        if(tempDirection != direction) {
+        if(newDirection != direction) {
             previousDirection = direction;
-            direction = tempDirection;
+            direction = newDirection;
             amount = 0;
             changeWasBefore = true;
-            theHack = true;
+            turnPending = true;
         }
     }
 
@@ -700,35 +700,35 @@ public class CarMode: MonoBehaviour {
     /// stays or returns to forward. Needs two entries in previousBlocks.
     /// </summary>
     int RandomizeDirection(bool cheat) {
-        int theValue = UnityEngine.Random.Range(0, 2);
+        int newDirection = UnityEngine.Random.Range(0, 2);
         if (cheat)
-            theValue = 1;
+            newDirection = 1;
 
-        if (theValue == 0) {
-            theValue = direction;
+        if (newDirection == 0) {
+            newDirection = direction;
         }
         else {
             if (direction != 1) {
                 if (previousBlocks[1].position.z < previousBlocks[0].position.z)
-                    theValue = direction;
+                    newDirection = direction;
                 else
-                    theValue = 1;
+                    newDirection = 1;
             }
             else {
                 if (previousBlocks[1].position.x < previousBlocks[0].position.x)
-                    theValue = -2;
+                    newDirection = -2;
                 else if (previousBlocks[1].position.x > previousBlocks[0].position.x)
-                    theValue = -1;
+                    newDirection = -1;
                 else {
                     int rng = UnityEngine.Random.Range(0, 2);
                     if (rng == 0)
-                        theValue = -2;
+                        newDirection = -2;
                     else
-                        theValue = -1;
+                        newDirection = -1;
                 }
             }
         }
-        return theValue;
+        return newDirection;
     }
 
     void ResetMarker(Color color, MeshRenderer renderer) {

@@ -108,7 +108,6 @@ public class Crystal : MonoBehaviour
     {
 		// Every target here mirrors the one in MoveBlock, so the crystal ends on the other side of
 		// the block centre.
-		int direction = this.direction;
 		float duration = 1 / speed * 0.3f;
 		float toMove = 0;
 		if (direction == 1)

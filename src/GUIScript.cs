@@ -133,8 +133,7 @@ public class GUIScript : MonoBehaviour
 
 		if (scene.buildIndex == 0)
 		{
-			int tmp = GetCurrentCrystalScore ();
-            crystalScoreText.text = tmp.ToString();
+            crystalScoreText.text = GetCurrentCrystalScore ().ToString();
 			gameOver.SetActive (false);
 			// Child 0 holds the in-game HUD, hidden on the menu and shown in play scenes.
 			transform.GetChild (0).gameObject.SetActive (false);
@@ -197,7 +196,7 @@ public class GUIScript : MonoBehaviour
 		image.SetActive (true);
 	}
 
-	public void DisableShit()
+	public void DisableEndScreen()
 	{
 		userButtons.SetActive (false);
 		like.gameObject.SetActive (false);
@@ -205,7 +204,7 @@ public class GUIScript : MonoBehaviour
 		gameOver.gameObject.SetActive (false);
 	}
 
-	public void EnableShit()
+	public void EnableEndScreen()
 	{
 		userButtons.SetActive (true);
 		like.gameObject.SetActive (true);
@@ -283,22 +282,21 @@ public class GUIScript : MonoBehaviour
 
 		if (PlayerPrefs.GetInt ("RateDialogueShown") == 0) 
 		{
-			int i = PlayerPrefs.GetInt ("RateDialogueRoundsPlayed");
-			i += 1;
+			int rounds = PlayerPrefs.GetInt ("RateDialogueRoundsPlayed");
+			rounds += 1;
 			// Rounds are counted after increment, so the 30th round is the first to qualify.
-			if (i > 29) 
+			if (rounds > 29) 
 			{
 				decideDialogue = true;
 			}
-			PlayerPrefs.SetInt ("RateDialogueRoundsPlayed", i);
+			PlayerPrefs.SetInt ("RateDialogueRoundsPlayed", rounds);
 		}
 			
 		if (decideDialogue) 
 		{			
 			string highScoreString = string.Empty;
 
-			int tmpInt = SceneManager.GetActiveScene ().buildIndex;
-			switch (tmpInt)
+			switch (SceneManager.GetActiveScene ().buildIndex)
 			{
 			case 1:
 				highScoreString = "NormalModeHighScore";
@@ -575,11 +573,11 @@ public class GUIScript : MonoBehaviour
         // Range(0, 3) on integers gives 0, 1 or 2, so each gift of 10, 15 or 20 is equally likely.
         int rand = Random.Range(0, 3);
 
-        int crystalTmp = 0;
+        int reward = 0;
 
         if (rand == 0)
         {
-            crystalTmp = 10;
+            reward = 10;
             VideoCircle.GetComponent<Image>().sprite = gift10;
             VideoCircle.GetComponent<Button>().enabled = false;
             VideoCircle.transform.parent.GetComponent<Animator>().enabled = false;
@@ -587,7 +585,7 @@ public class GUIScript : MonoBehaviour
 
         else if (rand == 1)
         {
-            crystalTmp = 15;
+            reward = 15;
             VideoCircle.GetComponent<Image>().sprite = gift15;
             VideoCircle.GetComponent<Button>().enabled = false;
             VideoCircle.transform.parent.GetComponent<Animator>().enabled = false;
@@ -595,12 +593,12 @@ public class GUIScript : MonoBehaviour
 
         else if (rand == 2)
         {
-            crystalTmp = 20;
+            reward = 20;
             VideoCircle.GetComponent<Image>().sprite = gift20;
             VideoCircle.GetComponent<Button>().enabled = false;
             VideoCircle.transform.parent.GetComponent<Animator>().enabled = false;
         }
-        AddCrystal(crystalTmp);
+        AddCrystal(reward);
         SaveCrystalsToPlayerPrefs();
 
         gift = false;
@@ -630,8 +628,7 @@ public class GUIScript : MonoBehaviour
 	{
 		string highScoreString = string.Empty;
 
-		int tmpInt = SceneManager.GetActiveScene ().buildIndex;
-		switch (tmpInt)
+		switch (SceneManager.GetActiveScene ().buildIndex)
 		{
 		case 1:
 			highScoreString = "NormalModeHighScore";
@@ -681,8 +678,7 @@ public class GUIScript : MonoBehaviour
 		// Setting showed lets Escape leave to the menu while paused.
 		showed = true;
 		//call pause script of currently running game
-		int tmp = SceneManager.GetActiveScene ().buildIndex;
-		switch (tmp) 
+		switch (SceneManager.GetActiveScene ().buildIndex) 
 		{
 		case 1:
 			GameObject.Find ("GameManager").GetComponent<GameOneRework> ().Pause ();
@@ -707,8 +703,7 @@ public class GUIScript : MonoBehaviour
 		//setting timescale back to current timescale as above
 		Time.timeScale = currentTimeScale;
 		//call unpause script of currently running game, for better understanding see PauseGame
-		int tmp = SceneManager.GetActiveScene ().buildIndex;
-		switch (tmp) 
+		switch (SceneManager.GetActiveScene ().buildIndex) 
 		{
 		case 1:
 			GameObject.Find ("GameManager").GetComponent<GameOneRework> ().Unpause ();
@@ -730,8 +725,8 @@ public class GUIScript : MonoBehaviour
 	/// </summary>
 	public void EndTutorialAndRestart()
 	{
-		int tmp = SceneManager.GetActiveScene ().buildIndex;
-		switch (tmp) 
+		int buildIndex = SceneManager.GetActiveScene ().buildIndex;
+		switch (buildIndex) 
 		{
 		case 1:
 			PlayerPrefs.SetInt ("NormalModeTutorial", 1);
@@ -747,6 +742,6 @@ public class GUIScript : MonoBehaviour
 			break;
 		}		
 		AudioManager.PlayClip (AudioManager.AudioClips.Tap);
-		SceneManager.LoadScene (tmp);		
+		SceneManager.LoadScene (buildIndex);		
 	}
 }

@@ -1042,9 +1042,7 @@ public class GameOneRework : MonoBehaviour
 
     void FlashBlock(Transform block, Color color, float duration, int flashes, Transform remains)
     {
-        var current = color;
-
-        block.GetChild(0).GetComponent<MeshRenderer>().material.DOColor(current, duration).SetEase(Ease.Flash, flashes).OnComplete(() =>
+        block.GetChild(0).GetComponent<MeshRenderer>().material.DOColor(color, duration).SetEase(Ease.Flash, flashes).OnComplete(() =>
         {
             ResetCuttedBlockMaterial(remains, block);
         });

@@ -121,10 +121,10 @@ public class GameTwoRework : MonoBehaviour
     bool CheckForTutorial()
     {
         // The key depends on the scene build index. Only indices 2 and 4 map to a tutorial key.
-        int i = SceneManager.GetActiveScene().buildIndex;
+        int buildIndex = SceneManager.GetActiveScene().buildIndex;
         string key = string.Empty;
-        if (i == 2) { key = "TiltModeTutorial"; }
-        if (i == 4) { key = "EasyModeTutorial"; }
+        if (buildIndex == 2) { key = "TiltModeTutorial"; }
+        if (buildIndex == 4) { key = "EasyModeTutorial"; }
 
         if (!PlayerPrefs.HasKey(key))
         {
@@ -338,7 +338,7 @@ public class GameTwoRework : MonoBehaviour
 
     void SpawnBlock()
     {
-        int num = 0;
+        int waveSize = 0;
 
         phaseCounter++;
         // The first 10 spawns are single blocks. After that, 1–2 blocks are spawned, then 1–3.
@@ -347,18 +347,18 @@ public class GameTwoRework : MonoBehaviour
         { 
             // The button for ending the tutorial appears at the seventh spawn.
             if (phaseCounter == 7 && tutorial && !tutorialEndButton.activeSelf) { tutorialEndButton.SetActive(true); }
-            num = 1;
+            waveSize = 1;
         }
         else if (phaseCounter > 10 && phaseCounter <= 20)
         {  
             // The tutorial loops back to single-block phases and never reaches multi-block waves.
-            if (tutorial) { phaseCounter = 0; num = 1; }
-            else { num = Random.Range(1, 3); }
+            if (tutorial) { phaseCounter = 0; waveSize = 1; }
+            else { waveSize = Random.Range(1, 3); }
         }
         else
-            num = Random.Range(1, 4);
+            waveSize = Random.Range(1, 4);
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < waveSize; i++)
         {
             Transform block = objectPool[objectPoolIndex];
             // Pooled blocks are reused, so the child offsets from an earlier flipper are reset
@@ -424,20 +424,19 @@ public class GameTwoRework : MonoBehaviour
             // is still in play.
             if (objectPoolIndex == objectPool.Count) { objectPoolIndex = 0; }
         }
-        // A wave of several blocks needs more time. Spawning restarts after num seconds, which
+        // A wave of several blocks needs more time. Spawning restarts after waveSize seconds, which
         // keeps the next wave from landing on top of this one.
-        if(num > 1) { CancelInvoke("SpawnBlock"); InvokeRepeating("SpawnBlock", num, 1 / speed); }
+        if(waveSize > 1) { CancelInvoke("SpawnBlock"); InvokeRepeating("SpawnBlock", waveSize, 1 / speed); }
     }
 
 
     void RandomizeCrystal(Transform block)
     {
-        int a = 0;
-        if(easyMode) { a = 4; }
-        else { a = 2; }
+        int odds = 0;
+        if(easyMode) { odds = 4; }
+        else { odds = 2; }
         // A crystal appears with a 1 in 4 chance in easy mode and 1 in 2 in tilt mode.
-        int num = Random.Range(0, a);
-        if (num == 0)
+        if (Random.Range(0, odds) == 0)
         {
             Transform crystal = block.GetChild(1);
             crystal.GetChild(1).GetComponent<MeshRenderer>().enabled = true;
@@ -468,16 +467,15 @@ public class GameTwoRework : MonoBehaviour
 
     bool IsFlipper()
     {
-        int num = Random.Range(0, 2);
-        if (num == 0) { return false; }
+        if (Random.Range(0, 2) == 0) { return false; }
         return true;
     }
 
     int RandomizeDirection()
     {
-        int num = Random.Range(0, 2);
-        if (num == 0) num = -1;
-        return num;
+        int direction = Random.Range(0, 2);
+        if (direction == 0) direction = -1;
+        return direction;
     }
 
     void MoveBlock(Transform block, float direction)
@@ -650,16 +648,14 @@ public class GameTwoRework : MonoBehaviour
 
     void FastHighlight(Transform block, Color color)
     {
-        Color a = color;
         MeshRenderer renderer = block.GetChild(0).GetChild(1).GetComponent<MeshRenderer>();
-        renderer.material.DOColor(a, 0.3f).SetEase(Ease.Flash,2).OnComplete(() => ResetHighlight(renderer, color));
+        renderer.material.DOColor(color, 0.3f).SetEase(Ease.Flash,2).OnComplete(() => ResetHighlight(renderer, color));
     }
 
     void Highlight(Transform block, Color color)
     {
-        Color a = color;
         MeshRenderer renderer = block.GetChild(0).GetChild(1).GetComponent<MeshRenderer>();
-        renderer.material.DOColor(a, 0.3f).SetEase(Ease.Flash, 2).OnComplete(() => ResetHighlight(renderer, color));
+        renderer.material.DOColor(color, 0.3f).SetEase(Ease.Flash, 2).OnComplete(() => ResetHighlight(renderer, color));
     }
 
     void ResetHighlight(MeshRenderer renderer, Color color)

@@ -101,8 +101,8 @@ public class Instructions : MonoBehaviour
 	/// </summary>
 	public void RestoreTutorial()
 	{
-		int tmp = SceneManager.GetActiveScene ().buildIndex;
-		switch (tmp) 
+		int buildIndex = SceneManager.GetActiveScene ().buildIndex;
+		switch (buildIndex) 
 		{
 		case 1:
 			PlayerPrefs.SetInt ("NormalModeTutorial", 0);
@@ -126,7 +126,7 @@ public class Instructions : MonoBehaviour
 
 		AdManager.singleton.ShowBanner ();
 
-		SceneManager.LoadScene (tmp);
+		SceneManager.LoadScene (buildIndex);
 	}
 
 	public void ShowInstructions()
@@ -149,7 +149,7 @@ public class Instructions : MonoBehaviour
 			UnlockManager.singleton.HideSlider ();
 			EnableStaticBackground ();
 			GUIScript.instance.DisableHeader ();
-			GUIScript.instance.DisableShit ();
+			GUIScript.instance.DisableEndScreen ();
 		}
 	}
 
@@ -172,7 +172,7 @@ public class Instructions : MonoBehaviour
 			UnlockManager.singleton.ShowSlider ();
 			DisableStaticBackground ();
 			GUIScript.instance.EnableHeader ();
-			GUIScript.instance.EnableShit ();
+			GUIScript.instance.EnableEndScreen ();
 		}
 	}
 

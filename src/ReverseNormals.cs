@@ -24,9 +24,9 @@ public class ReverseNormals : MonoBehaviour
 				// inside; the normals were flipped above to match.
 				for (int k = 0; k < triangles.Length; k += 3)
 				{
-					int num = triangles[k];
+					int first = triangles[k];
 					triangles[k] = triangles[k + 1];
-					triangles[k + 1] = num;
+					triangles[k + 1] = first;
 				}
 				mesh.SetTriangles(triangles, j);
 			}

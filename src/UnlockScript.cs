@@ -12,7 +12,7 @@ public class UnlockScript : MonoBehaviour
 
 	public Sprite unlockedTexture;
 
-	private Sprite renderTexture;
+	private Sprite sprite;
 
 	private GameObject myUnlockCoin;
 
@@ -28,7 +28,7 @@ public class UnlockScript : MonoBehaviour
 
 	private bool delay;
 
-	private string myString;
+	private string unlockedKey;
 
 	private void Awake()
 	{
@@ -39,51 +39,51 @@ public class UnlockScript : MonoBehaviour
 		switch (mode)
 		{
 		case Mode.Normal:
-			myString = "NormalUnlocked";
+			unlockedKey = "NormalUnlocked";
 			// A missing key is written as 0 so the key exists from the first launch; any nonzero
 			// value takes the unlocked branch.
 			if (!PlayerPrefs.HasKey("NormalUnlocked") || PlayerPrefs.GetInt("NormalUnlocked") == 0)
 			{
 				PlayerPrefs.SetInt("NormalUnlocked", 0);
-				renderTexture = lockedTexture;
+				sprite = lockedTexture;
 			}
 			else
 			{
-				renderTexture = unlockedTexture;
+				sprite = unlockedTexture;
 				myUnlockCoin.SetActive(false);
 				myUnlockVideo.SetActive(false);
 			}
 			break;
 		case Mode.Car:
-			myString = "CarUnlocked";
+			unlockedKey = "CarUnlocked";
 			if (!PlayerPrefs.HasKey("CarUnlocked") || PlayerPrefs.GetInt("CarUnlocked") == 0)
 			{
 				PlayerPrefs.SetInt("CarUnlocked", 0);
-				renderTexture = lockedTexture;
+				sprite = lockedTexture;
 			}
 			else
 			{
-				renderTexture = unlockedTexture;
+				sprite = unlockedTexture;
 				myUnlockCoin.SetActive(false);
 				myUnlockVideo.SetActive(false);
 			}
 			break;
 		case Mode.Tilt:
-			myString = "TiltUnlocked";
+			unlockedKey = "TiltUnlocked";
 			if (!PlayerPrefs.HasKey("TiltUnlocked") || PlayerPrefs.GetInt("TiltUnlocked") == 0)
 			{
 				PlayerPrefs.SetInt("TiltUnlocked", 0);
-				renderTexture = lockedTexture;
+				sprite = lockedTexture;
 			}
 			else
 			{
-				renderTexture = unlockedTexture;
+				sprite = unlockedTexture;
 				myUnlockCoin.SetActive(false);
 				myUnlockVideo.SetActive(false);
 			}
 			break;
 		}
-		GetComponent<Image>().sprite = renderTexture;
+		GetComponent<Image>().sprite = sprite;
 	}
 
 	public void OnClickMain()
@@ -120,7 +120,7 @@ public class UnlockScript : MonoBehaviour
 	/// </summary>
 	public void OnClickUnlock(bool crystal)
 	{
-		bool flag = false;
+		bool unlocked = false;
 		switch (mode)
 		{
 		case Mode.Normal:
@@ -132,7 +132,7 @@ public class UnlockScript : MonoBehaviour
 					return;
 				}
 				PlayerPrefs.SetInt("NormalUnlocked", 1);
-				flag = true;
+				unlocked = true;
 			}
 			else
 			{
@@ -140,13 +140,13 @@ public class UnlockScript : MonoBehaviour
 				// arrives.
 				if (!AdManager.singleton.IsVideoAvailable())
 				{
-					AdManager.singleton.FetchVideo2();
+					AdManager.singleton.FetchVideo();
 					delay = true;
 					return;
 				}
 				AdManager.singleton.ShowVideo(true);
 				PlayerPrefs.SetInt("NormalUnlocked", 1);
-				flag = true;
+				unlocked = true;
 			}
 			break;
 		case Mode.Car:
@@ -157,19 +157,19 @@ public class UnlockScript : MonoBehaviour
 					return;
 				}
 				PlayerPrefs.SetInt("CarUnlocked", 1);
-				flag = true;
+				unlocked = true;
 			}
 			else
 			{
 				if (!AdManager.singleton.IsVideoAvailable())
 				{
-					AdManager.singleton.FetchVideo2();
+					AdManager.singleton.FetchVideo();
 					delay = true;
 					return;
 				}
 				AdManager.singleton.ShowVideo(true);
 				PlayerPrefs.SetInt("CarUnlocked", 1);
-				flag = true;
+				unlocked = true;
 			}
 			break;
 		case Mode.Tilt:
@@ -180,23 +180,23 @@ public class UnlockScript : MonoBehaviour
 					return;
 				}
 				PlayerPrefs.SetInt("TiltUnlocked", 1);
-				flag = true;
+				unlocked = true;
 			}
 			else
 			{
 				if (!AdManager.singleton.IsVideoAvailable())
 				{
-					AdManager.singleton.FetchVideo2();
+					AdManager.singleton.FetchVideo();
 					delay = true;
 					return;
 				}
 				PlayerPrefs.SetInt("TiltUnlocked", 1);
 				AdManager.singleton.ShowVideo(true);
-				flag = true;
+				unlocked = true;
 			}
 			break;
 		}
-		if (!flag)
+		if (!unlocked)
 		{
 			return;
 		}
@@ -215,7 +215,7 @@ public class UnlockScript : MonoBehaviour
 		else
 		{
 			// Requests the next video so a later video unlock need not wait.
-			AdManager.singleton.FetchVideo2();
+			AdManager.singleton.FetchVideo();
 			StartCoroutine(ChangeImage());
 		}
 	}
@@ -234,9 +234,9 @@ public class UnlockScript : MonoBehaviour
 			{
 				loadingScreen.SetActive(false);
 				AdManager.singleton.ShowVideo(true);
-				AdManager.singleton.FetchVideo2();
-				// myString was set in Awake, so this writes the key for this button's mode.
-				PlayerPrefs.SetInt(myString, 1);
+				AdManager.singleton.FetchVideo();
+				// unlockedKey was set in Awake, so this writes the key for this button's mode.
+				PlayerPrefs.SetInt(unlockedKey, 1);
 				delay = false;
 				StartCoroutine(ChangeImage());
 			}

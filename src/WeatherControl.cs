@@ -40,8 +40,7 @@ public class WeatherControl : MonoBehaviour
     {
         rainReady = false;
         // Integer overload excludes the maximum, so the wait is 120 to 359 whole seconds.
-        float i = UnityEngine.Random.Range(120,360);
-        StartCoroutine(PrepareRainEffect(i));
+        StartCoroutine(PrepareRainEffect(UnityEngine.Random.Range(120,360)));
     }
 
 }
