@@ -71,9 +71,7 @@ public class Car : MonoBehaviour
     /// </summary>
     private void Move()
     {
-        // Holds the target on either axis; in the X branches it is an X coordinate despite the
-        // name.
-        var destinationZ = 0f;
+        var destination = 0f;
         var dir = 1;
 
         // Flips the sign of every step so a car that comes from behind travels the opposite way
@@ -84,16 +82,16 @@ public class Car : MonoBehaviour
         // X, with -1 toward smaller X and the rest toward larger X.
         if (moveDirection == 1)
         {
-            destinationZ = transform.position.z - moveSpeed * dir;
-            transform.DOMoveZ(destinationZ, 1.6666666f).SetEase(Ease.Linear);
+            destination = transform.position.z - moveSpeed * dir;
+            transform.DOMoveZ(destination, 1.6666666f).SetEase(Ease.Linear);
         }
         else
         {
             
-            if (moveDirection == -1) { destinationZ = transform.position.x - moveSpeed * dir; }
-            else { destinationZ = transform.position.x + moveSpeed * dir; }
+            if (moveDirection == -1) { destination = transform.position.x - moveSpeed * dir; }
+            else { destination = transform.position.x + moveSpeed * dir; }
 
-            transform.DOMoveX(destinationZ, 1.6666666f).SetEase(Ease.Linear);
+            transform.DOMoveX(destination, 1.6666666f).SetEase(Ease.Linear);
         }
     }
 
@@ -237,8 +235,7 @@ public class Car : MonoBehaviour
         transform.DOPause();
         mesh.DOPause();
 
-        // Duration in seconds of the tilt before FallDown starts, not a rate.
-        var rotationSpeed = 0.2f;
+        var tiltDuration = 0.2f;
         var targetRotation = Vector3.zero;
 
         // A from-behind car slides 18 ahead and 9 sideways, a normal one 12 and 6, always along
@@ -364,7 +361,7 @@ public class Car : MonoBehaviour
 
         // The fall begins only after this tilt tween completes; pausing the mesh tweens in between
         // stops the callback from firing.
-        mesh.DOLocalRotate(targetRotation, rotationSpeed).SetEase(Ease.InOutSine).OnComplete(
+        mesh.DOLocalRotate(targetRotation, tiltDuration).SetEase(Ease.InOutSine).OnComplete(
             ()=> { FallDown(targetRotation); });
     }
 

@@ -333,30 +333,30 @@ public class CarMode: MonoBehaviour {
         if (tutorial)
             swingBack = false;
 
-        float step = (1 / speed) * 0.65f;
-        float distance = 0;
+        float duration = (1 / speed) * 0.65f;
+        float destination = 0;
 
         if (direction == 1) {
             if (blockComesFromRight)
-                distance = marker.position.x - marker.localScale.x;
+                destination = marker.position.x - marker.localScale.x;
             else
-                distance = marker.position.x + marker.localScale.x;
+                destination = marker.position.x + marker.localScale.x;
             
-            block.DOMoveX(distance, step).SetEase(Ease.OutQuad).OnComplete(()=> { SwingBlockBack(block); });
+            block.DOMoveX(destination, duration).SetEase(Ease.OutQuad).OnComplete(()=> { SwingBlockBack(block); });
         } else {
             if (direction == -2) {
                 if (blockComesFromRight)
-                    distance = marker.position.z - marker.localScale.z;
+                    destination = marker.position.z - marker.localScale.z;
                 else
-                    distance = marker.position.z + marker.localScale.z;
+                    destination = marker.position.z + marker.localScale.z;
             } else {
                 if (blockComesFromRight)
-                    distance = marker.position.z + marker.localScale.z;
+                    destination = marker.position.z + marker.localScale.z;
                 else
-                    distance = marker.position.z - marker.localScale.z;
+                    destination = marker.position.z - marker.localScale.z;
             }
 
-            block.DOMoveZ(distance, step).SetEase(Ease.OutQuad).OnComplete(() => { SwingBlockBack(block); });
+            block.DOMoveZ(destination, duration).SetEase(Ease.OutQuad).OnComplete(() => { SwingBlockBack(block); });
         }
     }
 
@@ -375,27 +375,27 @@ public class CarMode: MonoBehaviour {
 
         // Both legs together take 95% of the spawn interval, so the block finishes before the next
         // one is spawned.
-        float step = (1 / speed) * 0.3f;
-        float distance = 0;
+        float duration = (1 / speed) * 0.3f;
+        float destination = 0;
         if (direction == 1) {
             if (blockComesFromRight)
-                distance = marker.position.x + marker.localScale.x;
+                destination = marker.position.x + marker.localScale.x;
             else
-                distance = marker.position.x - marker.localScale.x;
-            block.DOMoveX(distance, step).SetEase(Ease.InQuad).OnComplete(() => { NoPlayerInput(block); });
+                destination = marker.position.x - marker.localScale.x;
+            block.DOMoveX(destination, duration).SetEase(Ease.InQuad).OnComplete(() => { NoPlayerInput(block); });
         } else {
             if (direction == -2) {
                 if (blockComesFromRight)
-                    distance = marker.position.z + marker.localScale.z +1f;
+                    destination = marker.position.z + marker.localScale.z +1f;
                 else
-                    distance = marker.position.z - marker.localScale.z -1f;
+                    destination = marker.position.z - marker.localScale.z -1f;
             } else {
                 if (blockComesFromRight)
-                    distance = marker.position.z - marker.localScale.z -1f;
+                    destination = marker.position.z - marker.localScale.z -1f;
                 else
-                    distance = marker.position.z + marker.localScale.z + 1f;
+                    destination = marker.position.z + marker.localScale.z + 1f;
             }
-            block.DOMoveZ(distance, step).SetEase(Ease.InQuad).OnComplete(() => { NoPlayerInput(block); });
+            block.DOMoveZ(destination, duration).SetEase(Ease.InQuad).OnComplete(() => { NoPlayerInput(block); });
         }
     }
 
@@ -484,28 +484,28 @@ public class CarMode: MonoBehaviour {
             if(slowMotionActive)
                 return;
 
-            float xMarginForStart = 5.5f;
+            float marginForStart = 5.5f;
 
             if (direction == 1) {
                 if (blockComesFromRight) {
-                    if (currentBlock.position.x >= marker.position.x - xMarginForStart)
+                    if (currentBlock.position.x >= marker.position.x - marginForStart)
                         SlowMotion();
                 } else 
-                    if (currentBlock.position.x <= marker.position.x + xMarginForStart)
+                    if (currentBlock.position.x <= marker.position.x + marginForStart)
                     SlowMotion();
             } else if (direction == -2) {
                 if (blockComesFromRight) {
-                    if (currentBlock.position.z >= marker.position.z - xMarginForStart)
+                    if (currentBlock.position.z >= marker.position.z - marginForStart)
                         SlowMotion();
                 } else
-                    if (currentBlock.position.z <= marker.position.z + xMarginForStart)
+                    if (currentBlock.position.z <= marker.position.z + marginForStart)
                     SlowMotion();
             } else if (direction == -1) {
                 if (!blockComesFromRight) {
-                    if (currentBlock.position.z >= marker.position.z - xMarginForStart)
+                    if (currentBlock.position.z >= marker.position.z - marginForStart)
                         SlowMotion();
                 } else 
-                    if (currentBlock.position.z <= marker.position.z + xMarginForStart)
+                    if (currentBlock.position.z <= marker.position.z + marginForStart)
                     SlowMotion();
             }
         }
@@ -575,7 +575,7 @@ public class CarMode: MonoBehaviour {
         carManager.StartCar();
 
         AudioManager.PlayClip(AudioManager.AudioClips.TiltStop);
-        GUIScript.instance.SetCount(1);
+        GUIScript.instance.AddCount(1);
 
         MarkerFade();
         // This is the first stop after a turn: the camera and ball turn, and spawning restarts so
@@ -695,13 +695,13 @@ public class CarMode: MonoBehaviour {
     }
 
     /// <summary>
-    /// With cheat the turn is always tried. From forward, the side is picked by comparing x of the
+    /// With forceTurn the turn is always tried. From forward, the side is picked by comparing x of the
     /// last two stopped blocks, or at random when they match. From a side direction the road either
     /// stays or returns to forward. Needs two entries in previousBlocks.
     /// </summary>
-    int RandomizeDirection(bool cheat) {
+    int RandomizeDirection(bool forceTurn) {
         int newDirection = UnityEngine.Random.Range(0, 2);
-        if (cheat)
+        if (forceTurn)
             newDirection = 1;
 
         if (newDirection == 0) {

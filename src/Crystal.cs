@@ -43,16 +43,16 @@ public class Crystal : MonoBehaviour
         this.transform.DORotate(new Vector3(0, 180, 0), 1, RotateMode.Fast)
             .SetEase(Ease.Linear)
             .SetLoops(-1, LoopType.Restart);
-        MoveBlock();
+        MoveCrystal();
     }
 
     /// <summary>
     /// Methode bewegt den Kristall konstangsam unter dem Block hervor
     /// </summary>
-    private void MoveBlock()
+    private void MoveCrystal()
     {
         // With speed 0.6 the slide-out takes 1/0.6*0.65, about 1.08 s, and the return in
-        // SwingBlockBack about 0.5 s.
+        // SwingCrystalBack about 0.5 s.
         float duration = (1f/speed)*0.65f;
         float toMove = 0;
 		// dir 1 moves along x; -2 moves along z in the same sense as x; any other value moves
@@ -73,7 +73,7 @@ public class Crystal : MonoBehaviour
             // stops the second move from ever being queued.
             tween = transform.DOMoveX(toMove, duration).SetEase(Ease.OutQuad).OnComplete(() =>
             {
-                SwingBlockBack();
+                SwingCrystalBack();
             });
         }
 		else
@@ -96,7 +96,7 @@ public class Crystal : MonoBehaviour
 			}
             tween = transform.DOMoveZ(toMove, duration).SetEase(Ease.OutQuad).OnComplete(() =>
             {
-                SwingBlockBack();
+                SwingCrystalBack();
             });
         }
     }
@@ -104,9 +104,9 @@ public class Crystal : MonoBehaviour
     /// <summary>
     /// Methode bewegt den Kristall nach vorne
     /// </summary>
-    private void SwingBlockBack()
+    private void SwingCrystalBack()
     {
-		// Every target here mirrors the one in MoveBlock, so the crystal ends on the other side of
+		// Every target here mirrors the one in MoveCrystal, so the crystal ends on the other side of
 		// the block centre.
 		float duration = 1 / speed * 0.3f;
 		float toMove = 0;

@@ -239,7 +239,7 @@ public class GUIScript : MonoBehaviour
 		SceneManager.LoadScene(SceneManager.GetActiveScene().name);	
 	}
 
-	public void SetCount(int i)
+	public void AddCount(int i)
 	{
 		count += i;
 		countText.text = count.ToString();

@@ -590,7 +590,7 @@ public class GameOneRework : MonoBehaviour
 
         // A beat is 1 / speed seconds, which is also the spawn interval. The slide takes 0.65 of a
         // beat, so a block is still moving when the next one spawns.
-        float movementSpeed = 1f / speed * 0.65f;
+        float duration = 1f / speed * 0.65f;
         float axisDestination = 0.0f;
         float extraTolerance = 2;
 
@@ -605,7 +605,7 @@ public class GameOneRework : MonoBehaviour
                 axisDestination = marker.position.x + marker.localScale.x + extraTolerance;
             }
 
-            block.DOMoveX(axisDestination, movementSpeed, false).SetEase(Ease.OutQuad).OnComplete(() =>
+            block.DOMoveX(axisDestination, duration, false).SetEase(Ease.OutQuad).OnComplete(() =>
             {
                 SwingBlockBack(block);
 
@@ -636,7 +636,7 @@ public class GameOneRework : MonoBehaviour
                 }
             }
 
-            block.DOMoveZ(axisDestination, movementSpeed, false).SetEase(Ease.OutQuad).OnComplete(() =>
+            block.DOMoveZ(axisDestination, duration, false).SetEase(Ease.OutQuad).OnComplete(() =>
             {
                 SwingBlockBack(block);
 
@@ -652,7 +652,7 @@ public class GameOneRework : MonoBehaviour
         // The return leg takes 0.3 of a beat against 0.65 for the outbound leg, so the block comes
         // back faster than it arrived. At speed 2, for example, that is 0.15 s back against 0.325
         // s out, before time scaling.
-        float movementSpeed = 1f / speed * 0.3f;
+        float duration = 1f / speed * 0.3f;
         // Outbound and return legs always mirror each other: the block overshoots the marker by
         // its own scale plus two units, then swings back the same distance past the far side.
         float axisDestination = 0.0f;
@@ -668,7 +668,7 @@ public class GameOneRework : MonoBehaviour
                 axisDestination = marker.position.x - marker.localScale.x - 2;
             }
 
-            block.DOMoveX(axisDestination, movementSpeed, false).SetEase(Ease.InQuad).OnComplete(() =>
+            block.DOMoveX(axisDestination, duration, false).SetEase(Ease.InQuad).OnComplete(() =>
             {
                 // If the swing-back finishes with no tap, the block has passed the marker twice
                 // and the run ends as a drop.
@@ -701,7 +701,7 @@ public class GameOneRework : MonoBehaviour
                 }
             }
 
-            block.DOMoveZ(axisDestination, movementSpeed, false).SetEase(Ease.InQuad).OnComplete(() =>
+            block.DOMoveZ(axisDestination, duration, false).SetEase(Ease.InQuad).OnComplete(() =>
             {
                 NoPlayerInput(block);
             });
@@ -850,7 +850,7 @@ public class GameOneRework : MonoBehaviour
             previousBlocks.Remove(previousBlocks[0]);
 
         blockOrder.Remove(firstBlock);
-        GUIScript.instance.SetCount(1);
+        GUIScript.instance.AddCount(1);
         StopCrystal();
 
         // changeWasBefore was set by the previous DoDirectionChange, so the ball turns on the
@@ -913,9 +913,9 @@ public class GameOneRework : MonoBehaviour
 
     void HighlightBlock(Transform block)
     {
-        var image = block.GetChild(0).GetComponent<MeshRenderer>();
-        image.material.color = new Color(255, 255, 255, 0);
-        image.material.DOColor(new Color(255, 255, 255, 0.85f), 0.4f).SetEase(Ease.OutSine).SetLoops(2, LoopType.Yoyo);
+        var renderer = block.GetChild(0).GetComponent<MeshRenderer>();
+        renderer.material.color = new Color(255, 255, 255, 0);
+        renderer.material.DOColor(new Color(255, 255, 255, 0.85f), 0.4f).SetEase(Ease.OutSine).SetLoops(2, LoopType.Yoyo);
     }
 
     void StopCrystal()
@@ -942,16 +942,16 @@ public class GameOneRework : MonoBehaviour
     }
 
     /// <summary>
-    /// Branch 0 keeps the current direction. With cheat set, a turn is always attempted. From
+    /// Branch 0 keeps the current direction. With forceTurn set, a turn is always attempted. From
     /// direction 1 the x offset of the last two blocks picks the turn side, and a tie is random.
     /// From a z direction, the path goes straight only when z is decreasing, and otherwise turns
     /// back to 1.
     /// </summary>
-    int RandomizeDirection(bool cheat)
+    int RandomizeDirection(bool forceTurn)
     {
         int decision = Random.Range(0, 2);
 
-        if (cheat)
+        if (forceTurn)
             decision = 1;
 
         if (decision == 0)
@@ -1050,9 +1050,9 @@ public class GameOneRework : MonoBehaviour
 
     void ResetCuttedBlockMaterial(Transform remains, Transform cutted)
     {
-        var material = cutted.GetComponent<MeshRenderer>();
-        material.material.SetColor("_MainColor", remains.GetComponent<MeshRenderer>().material.GetColor("_MainColor"));
-        material.material.SetColor("_LightmapColor", remains.GetComponent<MeshRenderer>().material.GetColor("_LightmapColor"));
+        var renderer = cutted.GetComponent<MeshRenderer>();
+        renderer.material.SetColor("_MainColor", remains.GetComponent<MeshRenderer>().material.GetColor("_MainColor"));
+        renderer.material.SetColor("_LightmapColor", remains.GetComponent<MeshRenderer>().material.GetColor("_LightmapColor"));
     }
 
     void SwapScaling()
@@ -1102,9 +1102,9 @@ public class GameOneRework : MonoBehaviour
         if (cuttedBlocks.Count < 2)
         {
             Transform cuttedBlock = Instantiate(block, block.position, Quaternion.identity);
-            var cuttedMaterial = cuttedBlock.GetComponent<MeshRenderer>();
-            cuttedMaterial.material.SetColor("_MainColor", new Color(1f, 1f, 1f, 1f));
-            cuttedMaterial.material.SetColor("_LightmapColor", new Color(1f, 1f, 1f, 1f));
+            var cuttedRenderer = cuttedBlock.GetComponent<MeshRenderer>();
+            cuttedRenderer.material.SetColor("_MainColor", new Color(1f, 1f, 1f, 1f));
+            cuttedRenderer.material.SetColor("_LightmapColor", new Color(1f, 1f, 1f, 1f));
             cuttedBlock.GetChild(0).GetComponent<MeshRenderer>().material.SetTexture("_MainTex", null);
             cuttedBlocks.Add(cuttedBlock);
             remains = cuttedBlock;
@@ -1117,9 +1117,9 @@ public class GameOneRework : MonoBehaviour
             Transform cuttedBlock = cuttedBlocks[cuttedBlocksIndex];
             cuttedBlocksIndex++;
             cuttedBlock.gameObject.SetActive(true);
-            var cuttedMaterial = cuttedBlock.GetComponent<MeshRenderer>();
-            cuttedMaterial.material.SetColor("_MainColor", new Color(1f, 1f, 1f, 1f));
-            cuttedMaterial.material.SetColor("_LightmapColor", new Color(1f, 1f, 1f, 1f));
+            var cuttedRenderer = cuttedBlock.GetComponent<MeshRenderer>();
+            cuttedRenderer.material.SetColor("_MainColor", new Color(1f, 1f, 1f, 1f));
+            cuttedRenderer.material.SetColor("_LightmapColor", new Color(1f, 1f, 1f, 1f));
             remains = cuttedBlock;
         }
 

@@ -553,7 +553,7 @@ public class GameTwoRework : MonoBehaviour
                 else
                 {
                     Highlight(block, new Color(0, 255, 0, 0.5f));
-                    GUIScript.instance.SetCount(1);
+                    GUIScript.instance.AddCount(1);
                 }
             }
         }
@@ -571,7 +571,7 @@ public class GameTwoRework : MonoBehaviour
                     if (block.position.x >= -0.1f && block.position.x <= 12.1f)
                     {
                         Highlight(block, new Color(0, 255, 0, 0.5f));
-                        GUIScript.instance.SetCount(1);
+                        GUIScript.instance.AddCount(1);
                         DOTween.Kill(0);
                         Time.timeScale = 1;
                         vignette.SetInteger("New Int", 2);
@@ -592,7 +592,7 @@ public class GameTwoRework : MonoBehaviour
                     if (block.position.x >= -12.1f && block.position.x <= 0.1f)
                     {
                         Highlight(block, new Color(0, 255, 0, 0.5f));
-                        GUIScript.instance.SetCount(1);
+                        GUIScript.instance.AddCount(1);
                         DOTween.Kill(0);
                         Time.timeScale = 1;
                         vignette.SetInteger("New Int", 2);
@@ -616,7 +616,7 @@ public class GameTwoRework : MonoBehaviour
                 if (block.position.x >= -6.1f && block.position.x <= 6.1f)
                 {
                     Highlight(block, new Color(0, 255, 0, 0.5f));
-                    GUIScript.instance.SetCount(1);
+                    GUIScript.instance.AddCount(1);
                     DOTween.Kill(0);
                     Time.timeScale = 1;
                     vignette.SetInteger("New Int", 2);
@@ -643,7 +643,7 @@ public class GameTwoRework : MonoBehaviour
     IEnumerator DelayScore()
     {
         yield return new WaitForSeconds(0.5f);
-        GUIScript.instance.SetCount(1);
+        GUIScript.instance.AddCount(1);
     }
 
     void FastHighlight(Transform block, Color color)

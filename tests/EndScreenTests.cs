@@ -21,7 +21,7 @@ public class EndScreenTests : GameTest
 	/// </summary>
 	static void PlayRun(int score)
 	{
-		GUIScript.instance.SetCount(score);
+		GUIScript.instance.AddCount(score);
 		EngineHost.Run(7);
 	}
 
@@ -32,7 +32,7 @@ public class EndScreenTests : GameTest
 	static string EndScreen(int score = 0)
 	{
 		int ads = Printed("Ad: interstitial shown");
-		GUIScript.instance.SetCount(score);
+		GUIScript.instance.AddCount(score);
 		GUIScript.instance.ShowEndScreen(0);
 		EngineHost.Run(1.1f);
 		return ((Printed("Ad: interstitial shown") > ads ? "Ad " : "") + Circle).Trim();
