@@ -220,7 +220,7 @@ public class GUIScript : MonoBehaviour
 			if (Input.GetKey (KeyCode.Escape)) 
 			{
 				// An open instruction screen is closed first, so it does not stay up over the menu.
-				FindObjectOfType<Instructions> ().HideOpenInstructions ();
+				Instructions.instance.HideOpenInstructions ();
 				LoadMainMenu ();
 			}
 		}

@@ -30,7 +30,7 @@ public class Instructions : MonoBehaviour
 
 	GameObject currentIns;
 
-	static Instructions instance;
+	public static Instructions instance;
 
 	void Awake()
 	{
